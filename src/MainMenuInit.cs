@@ -1,0 +1,16 @@
+using UnityEngine;
+using TDHelper;
+using TDGUI;
+
+public class MainMenuInit : MonoBehaviour
+{
+    private void Awake()
+    {
+        Game.Init();
+    }
+
+    private void Start()
+    {
+        ScreenManager.Current.ChangeScreen("GUI/StartMenu");
+    }
+}

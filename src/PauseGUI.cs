@@ -1,0 +1,43 @@
+using UnityEngine;
+using UnityEngine.Audio;
+
+public class PauseGUI : GameScreen
+{
+	public AudioMixer MasterAudioMixer;
+
+	//
+	// Methods
+	//
+	private void Start()
+	{
+		this.uiManager_.Init(base.gameObject);
+		float num = 0f;
+		float num2 = 0f;
+		this.MasterAudioMixer.GetFloat("SoundVolume", out num);
+		this.MasterAudioMixer.GetFloat("MusicVolume", out num2);
+		this.uiManager_["Sound"].SetToggle((num >= -50f));
+		this.uiManager_["Music"].SetToggle((num2 >= -50f));
+		this.uiManager_["Sound"].OnToggle(delegate
+		{
+			if (this.uiManager_["Sound"].IsToggled())
+			{
+				this.MasterAudioMixer.ClearFloat("SoundVolume");
+			}
+			else
+			{
+				this.MasterAudioMixer.SetFloat("SoundVolume", -80f);
+			}
+		});
+		this.uiManager_["Music"].OnToggle(delegate
+		{
+			if (this.uiManager_["Music"].IsToggled())
+			{
+				this.MasterAudioMixer.ClearFloat("MusicVolume");
+			}
+			else
+			{
+				this.MasterAudioMixer.SetFloat("MusicVolume", -80f);
+			}
+		});
+	}
+}
