@@ -373,7 +373,7 @@ public class AIClingToWagon : AIAction
 		if (ClingDuration > 0 && clingCounter_ == 0)
 		{
 			isClinging_ = false;
-			owner_.EnemyOffsetToWagon = Beltanor.RandomPositionOffset(1);
+			owner_.EnemyOffsetToWagon = TDMath.Random2DOffset(1);
 			owner_.KnockBack((owner_.transform.position - Wagon.Instance.transform.position).normalized, 1);
 			foreach (var effect in OnEndClingEffects)
 			{

@@ -1,4 +1,3 @@
-using zennoVia;
 using UnityEngine;
 using System.Collections.Generic;
 using SimpleJSON;
@@ -201,7 +200,7 @@ public class Enemy : Unit
         Position = gameObject.transform.position;           // get current position
 
         currentElevation_ = 0;                //set unit height                       
-        Destination = Cleanbox.RandomPositionOffset(1.0f);
+        Destination = TDMath.Random2DOffset(1.0f);
        
         currentElevation_ =UpVelocity = UnityEngine.Random.Range(0, 0.03f);
         knockback_ = Vector3.zero;

@@ -1,4 +1,3 @@
-using zennoVia;
 using UnityEngine;
 using System.Collections.Generic;
 using SimpleJSON;

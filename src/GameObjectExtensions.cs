@@ -29,6 +29,26 @@ public static class GameObjectExtensions
         }
         return child.gameObject;
     }
+    public static Transform FindInChildren(this Transform transform, string childName)
+    {
+        return FindChild(transform, childName);
+    }
+    public static GameObject FindChild(this Component component, string childName)
+    {
+        return component.gameObject.FindChild(childName);
+    }
+    /// <summary>
+    /// Finds a named descendant, when it has a T.
+    /// </summary>
+    public static GameObject FindChild<T>(this GameObject gameObject, string childName) where T : Component
+    {
+        var child = gameObject.FindChild(childName);
+        if (child == null || child.GetComponent<T>() == null)
+        {
+            return null;
+        }
+        return child;
+    }
     public static UIButton GetButton(this GameObject gameObject, string buttonName)
     {
         return gameObject.FindChild(buttonName).GetComponent<UIButton>();
@@ -125,6 +145,24 @@ public static class GameObjectExtensions
     public static Bounds GetBounds(this GameObject gameObject)
     {
         return gameObject.transform.GetBounds();
+    }
+    /// <summary>
+    /// The combined bounds of the renderers of the transform and its children; an empty box at its
+    /// position when it has none.
+    /// </summary>
+    public static Bounds GetBounds(this Transform transform)
+    {
+        var renderers = transform.GetComponentsInChildren<Renderer>();
+        if (renderers.Length == 0)
+        {
+            return new Bounds(transform.position, Vector3.zero);
+        }
+        var bounds = renderers[0].bounds;
+        foreach (var renderer in renderers)
+        {
+            bounds.Encapsulate(renderer.bounds);
+        }
+        return bounds;
     }
     public static float GetSpriteHeight(this GameObject gameObject)
     {

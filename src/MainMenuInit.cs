@@ -1,6 +1,4 @@
 using UnityEngine;
-using TDHelper;
-using TDGUI;
 
 public class MainMenuInit : MonoBehaviour
 {

@@ -161,7 +161,7 @@ public static class Player
     /// use caller should also called NotifyEquipmentChanged
     /// to refresh inventory UI.
     /// </summary>
-    public static void UpdateEquipments(bool updateHealth)
+    public static void UpdateEquipments(bool updateHealth = true)
     {
         float percent = (float)Game.GameData.Health / (float)MaxHealth;
         // Clear current status.

@@ -60,7 +60,7 @@ public static class ScriptSystem
             return string.Empty;
         }
 
-        Scanner scanner = new Scanner(ScriptSystem.StringToStream(instruction));
+        TDScript.Scanner scanner = new TDScript.Scanner(ScriptSystem.StringToStream(instruction));
         TDScript.Parser tdParser = new TDScript.Parser(scanner);
 
         if (CallingFromExpression)

@@ -1,0 +1,67 @@
+// Stand-in for NGUI's UICamera: the component on a camera that draws UI, and the pointer state that the host sets
+// as it moves the pointer (the object under it, the current touch) for the game to read.
+using System.Collections.Generic;
+using UnityEngine;
+
+public class UICamera : MonoBehaviour
+{
+    /// <summary>
+    /// One pointer or touch; totalDelta is how far it moved since it was pressed, in pixels.
+    /// </summary>
+    public class MouseOrTouch
+    {
+        public Vector2 totalDelta;
+    }
+
+    /// <summary>
+    /// The enabled UI cameras.
+    /// </summary>
+    internal static List<UICamera> list_ = new List<UICamera>();
+    private static Camera currentCamera_;
+
+    /// <summary>
+    /// The object under the pointer, or fallThrough when no UI is there.
+    /// </summary>
+    public static GameObject hoveredObject { get; set; }
+
+    /// <summary>
+    /// The object that receives pointer events that no UI takes (the world map or the town).
+    /// </summary>
+    public static GameObject fallThrough { get; set; }
+
+    public static MouseOrTouch currentTouch { get; set; } = new MouseOrTouch();
+
+    /// <summary>
+    /// Whether the pointer is over a UI object rather than nothing or fallThrough.
+    /// </summary>
+    public static bool isOverUI
+    {
+        get { return hoveredObject != null && hoveredObject != fallThrough; }
+    }
+
+    /// <summary>
+    /// The UI camera of the last event, or the first UI camera.
+    /// </summary>
+    public static Camera currentCamera
+    {
+        get
+        {
+            if (currentCamera_ == null && list_.Count > 0)
+            {
+                currentCamera_ = list_[0].GetComponent<Camera>();
+            }
+            return currentCamera_;
+        }
+        set { currentCamera_ = value; }
+    }
+
+    private void OnEnable()
+    {
+        list_.Add(this);
+    }
+
+    private void OnDisable()
+    {
+        list_.Remove(this);
+    }
+}
