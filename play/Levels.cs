@@ -59,7 +59,7 @@ public static class Levels
 			UIRoot();
 			MainCamera().transform.position = new Vector3(0, 0, -WorldController.DefaultCameraHeight);
 			Instance("prefabs/WorldMap", "WorldMap");
-			new GameObject("WorldMapPoster").AddComponent<WorldMapPoster>();
+			NGUITools.AddChild(GameObject.Find("UI Root"), (GameObject)Resources.Load("GUI/WorldMapPoster"));
 		});
 	}
 

@@ -186,8 +186,6 @@ public class Enemy : Unit
 
     void Start()
     {
-        CurrentSpawnState = SpawnStates.Spawning;
-
         Character=transform.FindChild("Character");
   
         if (Character != null) 
@@ -683,7 +681,7 @@ public class Enemy : Unit
     {
         Health -= damage;
 
-        var target = ScreenManager.Current.BaseScreen.UIManager.CreateHUDFromTemplate(null, (isCritical) ? "damagecritical" : "damagelow", Character.gameObject);
+        var target = ScreenManager.Current.BaseScreen.UIManager.CreateHUDFromTemplate(null, (isCritical) ? "damagecritical" : "damagelow", GetCharacter().gameObject);
         target.SetText(damage.ToString());
 
         if (Health <= 0)

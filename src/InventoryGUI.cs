@@ -56,7 +56,7 @@ public class InventoryGUI : GUIManagerComponent
 			if(AccessStorage)
 			{
 				Game.GameData.Goods = CurrentInventory;
-				Game.GameData.GoodsInStorage = CurrentGoodDiscarded;
+				Game.GameData.GoodsInStorage = GoodDiscarded;
 				Player.UpdateEquipments();
 				
 				ScreenManager.Current.PopScreen();

@@ -23,11 +23,12 @@ public class UIRoot : MonoBehaviour
     }
 
     /// <summary>
-    /// manualHeight UI pixels span 2 world units, the height an orthographic UI camera of size 1 sees.
+    /// The manualWidth x manualHeight area fits the screen (NGUI's constrained fit): its active height, manualHeight
+    /// or more on a screen narrower than it, spans 2 world units, the height an orthographic UI camera of size 1 sees.
     /// </summary>
     private void UpdateScale()
     {
-        float scale = 2f / manualHeight;
+        float scale = 2f / Mathf.Max(manualHeight, manualWidth * (float)Screen.height / Screen.width);
         transform.localScale = new Vector3(scale, scale, scale);
     }
 }

@@ -41,10 +41,10 @@ namespace UnityEngine
             Engine.Frame();
         }
 
-        /// <summary>True while a level load, a delayed destroy or a coroutine is pending.</summary>
+        /// <summary>True while a level load (until the frame after an async one is done), a delayed destroy, a coroutine or the Start of a live behaviour is pending.</summary>
         public static bool IsBusy
         {
-            get { return Engine.loads_.Count > 0 || Engine.destroys_.Count > 0 || Engine.coroutines_.Count > 0; }
+            get { return Engine.loads_.Count > 0 || Engine.destroys_.Count > 0 || Engine.coroutines_.Count > 0 || Engine.asyncLoadDone_ || Engine.behaviours_.Exists(b => !b.started_ && Engine.Live(b)); }
         }
 
         /// <summary>Errors logged (Debug.LogError and exceptions thrown by messages) since the start or the last Reset.</summary>
@@ -185,6 +185,8 @@ namespace UnityEngine
         static readonly List<MonoBehaviour> pending_ = new List<MonoBehaviour>();
         static readonly Dictionary<(Type, string), MethodInfo> messages_ = new Dictionary<(Type, string), MethodInfo>();
         static int deferDepth_;
+        /// <summary>An async load finished in this frame; whoever waits on it sees isDone in the next.</summary>
+        internal static bool asyncLoadDone_;
 
         // ---- messages -------------------------------------------------------------------------------------
 
@@ -225,7 +227,7 @@ namespace UnityEngine
             }
         }
 
-        static bool Live(MonoBehaviour b)
+        internal static bool Live(MonoBehaviour b)
         {
             return !b.destroyed_ && b.enabled_ && b.awoken_ && b.gameObject_.activeInHierarchy;
         }
@@ -590,6 +592,7 @@ namespace UnityEngine
                 {
                     load.op.progress = 1;
                     load.op.isDone = true;
+                    asyncLoadDone_ = true;
                 }
             }
         }
@@ -599,6 +602,7 @@ namespace UnityEngine
         internal static void Frame()
         {
             Input.BeginFrame();
+            asyncLoadDone_ = false;
             SendAll(null);
             if (Time.timeScale > 0)
             {

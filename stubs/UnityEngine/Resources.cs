@@ -198,6 +198,7 @@ namespace UnityEngine
         readonly List<(Component component, JsonElement json)> components_ = new List<(Component, JsonElement)>();
         static readonly Dictionary<string, Type> types_ = new Dictionary<string, Type>();
         static int assemblyCount_;
+        static bool referencesLoaded_;
 
         internal PrefabReader(string file)
         {
@@ -303,9 +304,11 @@ namespace UnityEngine
                 return found;
             }
             Assembly[] assemblies = AppDomain.CurrentDomain.GetAssemblies();
-            if (assemblies.Length == assemblyCount_)
+            if (!referencesLoaded_)
             {
-                // A miss with nothing new loaded: load what the loaded assemblies reference, once.
+                // A miss: load what the loaded assemblies reference, once (a level may name a class before anything
+                // has touched its assembly).
+                referencesLoaded_ = true;
                 foreach (Assembly a in assemblies)
                 {
                     foreach (AssemblyName r in a.GetReferencedAssemblies())
