@@ -33,8 +33,7 @@ public class Calendar : GUIManagerComponent {
 		}
 
 		for (int i=1;i<=currentPage_;++i) {
-			int season = (Game.GetSeason(todayDate) + i) % 4;
-			date += Game.NumberOfDaysInSeasons[season];
+			date += Game.NumberOfDaysInSeasons[Game.GetSeason(date)] - Game.GetDayOfTheSeason(date) + 1;
 		}
 
 		uiManager_["MonthView"].Clear();

@@ -566,6 +566,7 @@ public class Enemy : Unit
             }
             else
             {
+                RemoveFromUnitRoot(this, CombatSide);
                 Destroy(gameObject);
                 return;
             }

@@ -388,7 +388,7 @@ public class InventoryContainer : MonoBehaviour
 	
 	// Generates a grid from already slotted items
 	char[,] GetOccupiedGrid() {
-		char[,] grid = InventoryGridHelper.GetGrid(Player.VehicleData["Grid"], RotationEnum.DEGREE_0);
+		char[,] grid = InventoryGridHelper.GetGrid(jsonData_["Grid"], RotationEnum.DEGREE_0);
 		foreach(var inventoryItem in Items) {
 			InventoryGridHelper.PopulateGrid(ref grid, inventoryItem.Good.X, inventoryItem.Good.Y, inventoryItem.GridData);
 		}

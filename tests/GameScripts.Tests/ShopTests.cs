@@ -1,0 +1,366 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using SimpleJSON;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The town's shops, played through typed commands in the home town: the market, the equipment shop, the wagon
+/// shop, repairs, guild assignments and loans. The trade rules they rest on are played in this process.
+/// </summary>
+[Collection("Game state")]
+public class ShopTests : IDisposable
+{
+	/// <summary>Closes the welcome that the first visit home shows.</summary>
+	const string Welcome = "click OK;";
+
+	/// <summary>Leaves the home town for Stonebridge on the first, quiet day of travel and closes the report and the arrival message.</summary>
+	const string ToStonebridge = "click Leave;click OK;click MoveToLocationButton(Clone);click OK;wait 5;click OK;click OK;";
+
+	readonly JSONClass perks_;
+
+	public ShopTests()
+	{
+		CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+		Host.Reset();
+		Host.ResourcesPath = Path.Combine(PlaySession.RepositoryRoot(), "Resources");
+		Host.PersistentDataPath = Directory.CreateTempSubdirectory().FullName;
+		Game.Init();
+		// Other tests put their own tables in place.
+		Game.Cargo = Utilities.LoadJsonClass("data/Cargo", true);
+		perks_ = Game.Perks;
+		Game.HasGameStarted = false;
+		Game.StartGame();
+	}
+
+	/// <summary>
+	/// No script of the shops' data failed and nothing threw.
+	/// </summary>
+	public void Dispose()
+	{
+		Game.Perks = perks_;
+		Assert.Equal(0, Host.ErrorCount);
+	}
+
+	/// <summary>No line of what the program printed is an error the game logged.</summary>
+	static void NoErrors(string screen)
+	{
+		Assert.DoesNotContain("\n!", "\n" + screen);
+	}
+
+	/// <summary>Enters the home town in this process, as the start program does, and closes the welcome.</summary>
+	static void EnterTown()
+	{
+		Levels.Register();
+		ScreenManager.LoadLevel("Location");
+		Program.Command(new List<string> { "wait", "1" });
+		Do("click OK");
+	}
+
+	/// <summary>Runs a typed command that must succeed, then the frames that let screens start and close.</summary>
+	static void Do(string command)
+	{
+		Assert.Equal(string.Empty, Program.Command(Regex.Matches(command, "\"([^\"]*)\"|(\\S+)")
+			.Select(m => m.Groups[1].Success ? m.Groups[1].Value : m.Groups[2].Value).ToList()));
+		Program.Command(new List<string> { "wait", "0.6" });
+	}
+
+	/// <summary>The text of the label with that name or path under the UI root.</summary>
+	static string Text(string name)
+	{
+		return GameObject.Find("UI Root").FindChild(name).GetComponent<UILabel>().text;
+	}
+
+	/// <summary>Opens a screen as a menu button of the town does.</summary>
+	static void Open(string screen)
+	{
+		ScreenManager.Current.PushScreen(screen);
+		Program.Command(new List<string> { "wait", "0.6" });
+	}
+
+	/// <summary>Gives the town a perk with the modifier, in a copy of the perks that Dispose puts back.</summary>
+	static void GivePerk(string modifier)
+	{
+		Game.Perks = Utilities.LoadJsonClass("data/Perks", true);
+		Game.Perks["TestPerk"] = JSON.Parse("{\"LocationModifier\": " + modifier + "}");
+		Game.CurrentLocationInfo.Perks.Add("TestPerk");
+		Game.CurrentLocationInfo.IsPerkModifierCurrent = false;
+	}
+
+	[Fact]
+	public void TheMarketShowsPricesBuysIntoTheGridSellsWhatIsDraggedOutAndTradesOnAccept()
+	{
+		using (PlaySession play = new PlaySession())
+		{
+			string screen = play.Run(Welcome + "click Market;click item(Clone)#1;show;click item(Clone)#1;click item(Clone)#1;"
+				+ "click item(Clone)#2;click item(Clone)#2;show;click confirm;show;click Accept;click Market;show;"
+				+ "drag \"New Game Object#1/InventoryLabel\" goodList;show;click confirm;show;click Cancel;"
+				+ "click item(Clone);click item(Clone);click item(Clone);click item(Clone);click item(Clone);click item(Clone);show", "Location");
+			Assert.Contains("Market(Clone)/goodInfo/buyPrice \"23\"", screen);
+			Assert.Contains("Market(Clone)/goodInfo/sellPrice \"11\"", screen);
+			Assert.Contains("Market(Clone)/inventory/New Game Object#3/InventoryLabel/Text \"cloth\"", screen);
+			Assert.Contains("Market(Clone)/total \"-97\"", screen);
+			Assert.Contains("ConfirmTrade(Clone)/Scroll View/Table/BuyItem(Clone)#1/Price \"-46\"", screen);
+			Assert.Contains("ConfirmTrade(Clone)/Scroll View/Table/Total(Clone)/TotalCost \"-97\"", screen);
+			// Accepted: gold paid, stock down and the price up.
+			Assert.Contains("Market(Clone)/Gold \"Gold 403  Wagon 100/100\"", screen);
+			Assert.Contains("Market(Clone)/goodList/item(Clone)#1/quantity \"x14\"", screen);
+			Assert.Contains("Market(Clone)/goodList/item(Clone)#1/goodPrice \"24\"", screen);
+			// A sack dragged out is sold at half price, at a loss on the 23 paid.
+			Assert.Contains("Market(Clone)/goodList/soldItem(Clone)/quantity \"x1\"", screen);
+			Assert.Contains("Market(Clone)/total \"+12\"", screen);
+			Assert.Contains("ConfirmTrade(Clone)/Scroll View/Table/SellItem(Clone)/Profit \"-11\"", screen);
+			// Five more bolts of cloth overflow the wagon: the trade is refused.
+			Assert.Contains("Market(Clone)/InvalidInventory \"The goods do not fit.\"", screen);
+			Assert.EndsWith("Market(Clone)/confirm \"Trade\" [button, disabled]\n", screen);
+			NoErrors(screen);
+		}
+	}
+
+	[Fact]
+	public void TheEquipmentShopEquipsWhatIsPlacedOnItsSlotAndRefusesWhatGoldCannotPay()
+	{
+		using (PlaySession play = new PlaySession())
+		{
+			// Stonebridge sells armour: iron plates go on a passive (blue) slot.
+			string screen = play.Run(Welcome + ToStonebridge + "click EnterLocationButton(Clone);click Equipment;show;click OK;"
+				+ "click item(Clone)#2;click item(Clone)#2;show;drag \"New Game Object/InventoryLabel\" \"inventory/InventoryTile(Clone)#6\";show;"
+				+ "click item(Clone)#1;click item(Clone)#1;click item(Clone)#4;click item(Clone)#4;show;"
+				+ "drag \"New Game Object#3/InventoryLabel\" goodList;show;click confirm;click Accept;click Equipment;show", "Location");
+			Assert.Contains("okdialog(Clone)/Title \"Equipment\"", screen);
+			Assert.Contains("EquipmentShop(Clone)/goodInfo/goodName \"Iron Plates\"", screen);
+			Assert.Contains("EquipmentShop(Clone)/goodInfo/sellPrice \"188\"", screen);
+			// Bought onto the active slot, the plates work only once moved onto a passive one.
+			Assert.True(screen.IndexOf("EquippedToolTip", StringComparison.Ordinal) > screen.IndexOf("total \"-250\"", StringComparison.Ordinal));
+			Assert.Contains("New Game Object/InventoryLabel/EquippedToolTip \"Equipped\"", screen);
+			// Spiked wheels and herbs are more than the purse holds; without the herbs the trade goes through.
+			Assert.Contains("EquipmentShop(Clone)/total \"-530\"\nEquipmentShop(Clone)/close \"Close\" [button]\nEquipmentShop(Clone)/confirm \"Trade\" [button, disabled]", screen);
+			Assert.Contains("EquipmentShop(Clone)/total \"-450\"\nEquipmentShop(Clone)/close \"Close\" [button]\nEquipmentShop(Clone)/confirm \"Trade\" [button]", screen);
+			Assert.Contains("EquipmentShop(Clone)/Gold \"Gold 50  Wagon 96/120\"", screen);
+			NoErrors(screen);
+		}
+	}
+
+	[Fact]
+	public void TheWagonShopSellsANewWagonForItsPriceLessTheOldOnesScrapAndRefitsTheCargo()
+	{
+		using (PlaySession play = new PlaySession())
+		{
+			string screen = play.Run(Welcome + "click Loans;click Loan(Clone)#4;click AcceptLoan;" + ToStonebridge
+				+ "click EnterLocationButton(Clone);click Wagons;click OK;show;click buyVehicleButton(Clone)#2;show;click Buy;show;"
+				+ "click OK;show;click OK;click confirm;click Wagons;show", "Location");
+			// Only the wagons whose condition holds, the current one first.
+			Assert.Contains("vehicleInventory/buyVehicleButton(Clone)#1/Current \"Current\"", screen);
+			Assert.Contains("vehicleInventory/buyVehicleButton(Clone)#2/PricePanel/Price \"4000\"", screen);
+			Assert.Contains("WagonShop(Clone)/WagonDetails/DisplaySpeed \"450\"", screen);
+			// The old wagon, shaken on the bridge, scraps for half its price less its repairs.
+			Assert.Contains("WagonShop(Clone)/total \"-3,540\"", screen);
+			Assert.Contains("ConfirmWagonPurchase(Clone)/ScrapValue \"460\"", screen);
+			Assert.Contains("ConfirmWagonPurchase(Clone)/PurchasePrice \"-4,000\"", screen);
+			Assert.Contains("ConfirmWagonPurchase(Clone)/TotalCost \"-3,540\"", screen);
+			Assert.Contains("okdialog(Clone)/Title \"New Wagon\"", screen);
+			Assert.Contains("WagonShop(Clone)/Gold \"Gold 960  Wagon 180/180\"", screen);
+			Assert.Contains("WagonShop(Clone)/WagonInfo/Name \"Caravan\"", screen);
+			Assert.EndsWith("WagonShop(Clone)/Buy \"Buy\" [button, disabled]\nWagonShop(Clone)/close \"Close\" [button]\n", screen);
+			NoErrors(screen);
+		}
+	}
+
+	[Fact]
+	public void RepairsCostWhatTheDamageCallsForAndFillTheHealth()
+	{
+		using (PlaySession play = new PlaySession())
+		{
+			// The old bridge of Stonebridge takes a fifth of the wagon's health on the first arrival.
+			string screen = play.Run(Welcome + ToStonebridge + "click EnterLocationButton(Clone);click Repair;show;click repair;show;wait 3;show;"
+				+ "click Market;show", "Location");
+			Assert.Contains("Repair(Clone)/WagonSprite <caravan1>", screen);
+			Assert.Contains("Repair(Clone)/health/HealthText \"80/100\"", screen);
+			Assert.Contains("Repair(Clone)/RepairCost \"40\"\nRepair(Clone)/repair \"Repair\" [button]", screen);
+			Assert.Contains("Repair(Clone)/RepairCost \"0\"\nRepair(Clone)/repair \"Repair\" [button, disabled]", screen);
+			// Full again, the screen closes and the town offers no repairs.
+			Assert.Contains("LocationUI(Clone)/Menu/Wagons \"Wagons\" [button]\nLocationUI(Clone)/Menu/Guild", screen);
+			Assert.Contains("Market(Clone)/Gold \"Gold 460  Wagon 100/100\"", screen);
+			NoErrors(screen);
+		}
+	}
+
+	[Fact]
+	public void TheGuildGivesAssignmentsUpToTheLimitPaysForThoseDoneAndTakesBackThoseAbandoned()
+	{
+		using (PlaySession play = new PlaySession())
+		{
+			string screen = play.Run(Welcome + "click Guild;show;click OK;click availableAssignments/questItem(Clone)#3;click AcceptQuest;click OK;"
+				+ "click availableAssignments/questItem(Clone)#1;click AcceptQuest;click OK;click availableAssignments/questItem(Clone);click AcceptQuest;show;"
+				+ "click OK;click currentAssignments/questItem(Clone)#2;click AbandonQuest;show;click OK;show;click OK;click close;"
+				+ "click Market;click item(Clone)#1;click item(Clone)#1;click item(Clone)#1;click item(Clone)#1;click confirm;click Accept;"
+				+ "click Guild;show;click CompleteQuest;show;click OK;click close;click Guild;show", "Location");
+			Assert.Contains("okdialog(Clone)/Title \"Assignments\"", screen);
+			Assert.Contains("availableAssignments/questItem(Clone)#3/TitleText \"Stock the Guild Store\"", screen);
+			Assert.Contains("Guild(Clone)/QuestBody/ObjectivesTable/objectives(Clone)/objectivesText(Clone) \"Buy 3 sacks of wheat at the Riverton market.\"", screen);
+			Assert.Contains("currentAssignmentCount \"2/2\"", screen);
+			Assert.Contains("okdialog(Clone)/Title \"Too Many Assignments\"", screen);
+			Assert.Contains("okcanceldialog(Clone)/Description \"Give up this assignment?\"", screen);
+			Assert.Contains("okdialog(Clone)/Title \"Assignment Abandoned\"", screen);
+			Assert.Contains("okdialog(Clone)/Description \"The goblins are still out there.\"", screen);
+			// Three sacks bought at the market finish the store's assignment.
+			Assert.Contains("currentAssignments/questItem(Clone)/Completed \"Done\"", screen);
+			Assert.Contains("Guild(Clone)/CompleteQuest \"Complete\" [button]", screen);
+			Assert.Contains("okdialog(Clone)/Description \"The guild pays you 50 gold.\"", screen);
+			Assert.Contains("Guild(Clone)/Gold \"Gold 481  Wagon 100/100\"", screen);
+			Assert.Contains("currentAssignmentCount \"0/2\"", screen.Substring(screen.LastIndexOf("Guild(Clone)/Gold", StringComparison.Ordinal)));
+			NoErrors(screen);
+		}
+	}
+
+	[Fact]
+	public void ALoanAddsItsGoldUntilTheMayorCollectsItWithItsInterest()
+	{
+		using (PlaySession play = new PlaySession())
+		{
+			string screen = play.Run(Welcome + "click Loans;show;click Loan(Clone)#2;show;click AcceptLoan;show;"
+				+ "tap mayor;click RightDialog(Clone);show;click OK;click RightDialog(Clone);show;click Market;show", "Location");
+			Assert.Contains("SelectLoan/Table/Loan(Clone)#1/Amount \"500\"", screen);
+			Assert.Contains("SelectLoan/Table/Loan(Clone)#4/Amount \"4000\"", screen);
+			Assert.Contains("Loans(Clone)/ConfirmLoan/ConfirmLoanAmount \"1000\"", screen);
+			Assert.Contains("Loans(Clone)/ConfirmLoan/ConfirmRepayAmount \"1120\"", screen);
+			Assert.Contains("Loans(Clone)/ConfirmLoan/ConfirmDue \"30\"", screen);
+			Assert.Contains("okcanceldialog(Clone)/Description \"Repay 1120 gold to the guild?\"", screen);
+			Assert.Contains("Market(Clone)/Gold \"Gold 380  Wagon 100/100\"", screen);
+			// No second loan while one is held; the menu offers loans again once it is repaid.
+			Assert.Contains("Menu/Guild \"Guild\" [button]\nLocationUI(Clone)/Menu/Leave", screen);
+			Assert.Contains("Menu/Guild \"Guild\" [button]\nLocationUI(Clone)/Menu/Loans \"Loans\" [button]", screen);
+			NoErrors(screen);
+		}
+	}
+
+	[Fact]
+	public void BuyingMoreOfAHeldGoodAveragesWhatWasPaidForAll()
+	{
+		EnterTown();
+		Game.GameData.Goods["wheat"].Add(new Good("wheat") { PurchasePrice = 10 });
+		GoodInfo wheat = Game.CurrentLocationInfo.GoodInfos["wheat"];
+		float stock = wheat.Quantity;
+		Do("click Market");
+		Do("click item(Clone)#1");
+		Do("click item(Clone)#1");
+		Assert.Equal("-23", Text("total"));
+		Do("click confirm");
+		Do("click Accept");
+
+		Assert.Equal(477, Game.GameData.Gold);
+		Assert.All(Game.GameData.Goods["wheat"], good => Assert.Equal(16, good.PurchasePrice));
+		Assert.Equal(2, Game.GameData.Goods["wheat"].Count);
+		Assert.Equal(stock - 1, wheat.Quantity);
+		Assert.Equal(1, wheat.Bought);
+		Assert.Equal(-23, Game.GameData.ThisYearStats.GoodPurchases);
+		Assert.Equal(23, Game.CurrentLocationInfo.GoldSpentForGoods);
+	}
+
+	[Fact]
+	public void AWagonTooSmallForTheCargoLeavesTheRestOutAndTakesItBackWhereThereIsRoom()
+	{
+		EnterTown();
+		Player.ChangeVehicle("Caravan");
+		for (int i = 0; i < 13; i++)
+		{
+			Player.AddGood("wheat", false);
+		}
+		InventoryGUI.CheckInventory("Wagon", null);
+		Program.Command(new List<string> { "wait", "0.6" });
+		Assert.Equal("Not Enough Space", Text("okdialog(Clone)/Title"));
+		Do("click OK");
+		Assert.Equal("x1", Text("goodList/item(Clone)/quantity"));
+
+		// One sack out from the middle of the wagon, the one left behind back in: it goes to the cell freed.
+		Do("drag \"New Game Object#5/InventoryLabel\" goodList");
+		Do("click item(Clone)");
+		Do("click item(Clone)");
+		InventoryContainer wagon = GameObject.Find("inventory").GetComponent<InventoryContainer>();
+		Assert.Equal(12, wagon.Items.Length);
+		Assert.True(wagon.IsValid());
+		Do("click confirm");
+		Do("click OK");
+		Assert.All(Game.GameData.Goods["wheat"], good => Assert.True(good.X < 4 && good.Y < 3));
+		Assert.Equal(12, Game.GameData.Goods["wheat"].Count);
+	}
+
+	[Fact]
+	public void AWagonCanBeBoughtOnlyWithGoldForItsPriceLessTheScrap()
+	{
+		EnterTown();
+		Game.GetLocationInfo("main2").Visited = 1;
+		Open("gui/WagonShop");
+		Do("click OK");
+		Do("click buyVehicleButton(Clone)#1");
+		Assert.False(GameObject.Find("Buy").GetComponent<UIButton>().isEnabled);
+		Do("click buyVehicleButton(Clone)#2");
+		Assert.False(GameObject.Find("Buy").GetComponent<UIButton>().isEnabled);
+
+		Game.GameData.Gold = 3500;
+		Do("click buyVehicleButton(Clone)#1");
+		Do("click buyVehicleButton(Clone)#2");
+		Assert.True(GameObject.Find("Buy").GetComponent<UIButton>().isEnabled);
+	}
+
+	[Fact]
+	public void AnAssignmentPaysByTheTownsGuildModifierAndRemindsOfAnOverdueLoan()
+	{
+		EnterTown();
+		GivePerk("{\"GuildRewardModifier\": 1.5}");
+		Assert.True(Player.AcceptQuest("SupplyRun"));
+		Game.CurrentLocationInfo.GoodInfos["wheat"].Bought += 3;
+		Game.GameData.Loans.Add(new Loan(500, 550));
+		Game.GameData.CurrentDay += Game.LoanDuration + 1;
+
+		Do("click Guild");
+		Do("click OK");
+		Assert.Equal("75", Text("currentAssignments/questItem(Clone)/GoldReward"));
+		Do("click CompleteQuest");
+		Assert.Equal("The guild pays you 75 gold.", Text("okdialog(Clone)/Description"));
+		Assert.Equal(575, Game.GameData.Gold);
+		Assert.Equal(75, Game.GameData.ThisYearStats.AssignmentRewards);
+		Assert.Equal(1, Game.GameData.GuildQuestsCompleted);
+		Do("click OK");
+		Assert.Equal("Loan Overdue", Text("okdialog(Clone)/Title"));
+	}
+
+	[Fact]
+	public void RepairsCostLessWhereTheTownsModifierSaysSo()
+	{
+		EnterTown();
+		GivePerk("{\"RepairCostModifier\": 0.9}");
+		Game.GameData.Health = 50;
+		Open("gui/Repair");
+		Assert.Equal("90", Text("RepairCost"));
+		Do("click repair");
+		Assert.Equal(410, Game.GameData.Gold);
+		Assert.Equal(100, Game.GameData.Health);
+		Assert.Equal(-90, Game.GameData.ThisYearStats.RepairCost);
+		Assert.Equal("1", ScriptSystem.ParseInstruction("@repair_count"));
+	}
+
+	[Fact]
+	public void TheLoansOfferedStartAtTheEarnedTierStopAtTheLastAndLendTheOneChosen()
+	{
+		EnterTown();
+		Game.GameData.GuildQuestsCompleted = 10;
+		Do("click Loans");
+		Transform tiers = GameObject.Find("Table").transform;
+		Assert.Equal(4, tiers.childCount);
+		Assert.Equal("1000", tiers.GetChild(0).FindChild("Amount").GetComponent<UILabel>().text);
+		Assert.Equal("8000", tiers.GetChild(3).FindChild("Amount").GetComponent<UILabel>().text);
+
+		Do("click Loan(Clone)#1");
+		Do("click AcceptLoan");
+		Loan loan = Assert.Single(Game.GameData.Loans);
+		Assert.Equal(1000, loan.Amount);
+		Assert.Equal(1120, loan.Repay);
+		Assert.Equal(Game.GameData.CurrentDay, loan.Start);
+		Assert.Equal(1500, Game.GameData.Gold);
+	}
+}
