@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Text;
 
 // TDExpression: the display templates of ScriptSystem (ParseExpressionScript, and RunScript for scripts that start
 // with '{' or '[').
@@ -23,36 +22,12 @@ using System.Text;
 namespace TDExpression
 {
     /// <summary>
-    /// The syntax errors of one parse; ToString gives their messages.
-    /// </summary>
-    public class Errors
-    {
-        public int count = 0;
-
-        private StringBuilder messages_ = new StringBuilder();
-
-        public void SynErr(int col, string msg)
-        {
-            if (count++ > 0)
-            {
-                messages_.Append('\n');
-            }
-            messages_.Append("-- col ").Append(col + 1).Append(": ").Append(msg);
-        }
-
-        public override string ToString()
-        {
-            return messages_.ToString();
-        }
-    }
-
-    /// <summary>
     /// Recursive-descent parser that evaluates a template as it reads it. All state is per instance, since parses
     /// nest (an instruction may call a function that evaluates another template).
     /// </summary>
     public class Parser
     {
-        public Errors errors = new Errors();
+        public TDScript.Errors errors = new TDScript.Errors();
 
         /// <summary>
         /// The text produced so far; never null.

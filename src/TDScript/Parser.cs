@@ -29,7 +29,7 @@ using System.Text;
 namespace TDScript
 {
     /// <summary>
-    /// The syntax errors of one parse; ToString gives their messages.
+    /// The syntax errors of one parse (of either script language); ToString gives their messages.
     /// </summary>
     public class Errors
     {

@@ -1,7 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.Globalization;
-using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
@@ -13,19 +10,25 @@ using Xunit;
 /// the goods it would have bought. The rules they rest on are played in this process.
 /// </summary>
 [Collection("Game state")]
-public class CombatTests : IDisposable
+public class CombatTests : GameTest
 {
-	readonly string dataPath_ = Path.Combine(Path.GetTempPath(), "wagons-" + Guid.NewGuid().ToString("N"));
-
 	/// <summary>Loads slot 1, closes the first-departure message and sets off for Stonebridge.</summary>
 	const string Travel = "click Save1;click OK;click MoveToLocationButton(Clone);click OK;";
+
+	/// <summary>
+	/// A new game on the third day.
+	/// </summary>
+	public CombatTests()
+	{
+		Game.GameData.CurrentDay = 2;
+	}
 
 	[Fact]
 	public void EnemiesAttackTheWagonWhoseWeaponsFireByThemselvesAndWhereTapped()
 	{
 		using (PlaySession play = new PlaySession())
 		{
-			SaveGame(play.DataPath, () =>
+			SaveGame(play, () =>
 			{
 				Player.ChangeVehicle("Caravan");
 				Player.AddGood("crossbow", true);
@@ -52,7 +55,7 @@ public class CombatTests : IDisposable
 			Assert.True(int.Parse(Regex.Match(screen, "goldGained \"([0-9]+)\"").Groups[1].Value) >= 5);
 			NoErrors(screen);
 
-			PersistentGameData saved = Saved(play.DataPath, out Dictionary<string, string> variables);
+			PersistentGameData saved = SavedGame(play, out Dictionary<string, string> variables);
 			Assert.True(saved.EnemiesKilled["goblin"] >= 2);
 			Assert.True(saved.ThisYearStats.MonsterDrops >= 5);
 			Assert.Equal(2, saved.Goods["firebomb"].Single().NumberOfCharges);
@@ -66,7 +69,7 @@ public class CombatTests : IDisposable
 	{
 		using (PlaySession play = new PlaySession())
 		{
-			SaveGame(play.DataPath, () =>
+			SaveGame(play, () =>
 			{
 				Player.AddGood("crossbow", true);
 				Player.AddGood("repeater", true);
@@ -90,7 +93,7 @@ public class CombatTests : IDisposable
 			Assert.DoesNotContain("BossSighted", journeys[1]);
 			NoErrors(screen);
 
-			Assert.Equal(1, Saved(play.DataPath, out _).EnemiesKilled["troll"]);
+			Assert.Equal(1, SavedGame(play, out _).EnemiesKilled["troll"]);
 		}
 	}
 
@@ -99,7 +102,7 @@ public class CombatTests : IDisposable
 	{
 		using (PlaySession play = new PlaySession())
 		{
-			SaveGame(play.DataPath, () => Player.AddGood("smokebomb", true));
+			SaveGame(play, () => Player.AddGood("smokebomb", true));
 			string screen = play.Run(Travel + "wait 1;show;click TargetSelfAbilityButton(Clone);wait 2;show");
 			string[] shows = screen.Split("WorldUI(Clone)/PlayerHealthBar(Clone)").Skip(1).ToArray();
 
@@ -111,7 +114,7 @@ public class CombatTests : IDisposable
 			Assert.Contains("WorldUI(Clone)/MoveToLocationButton(Clone)/Time \"2 days\"", shows[1]);
 			NoErrors(screen);
 
-			PersistentGameData saved = Saved(play.DataPath, out _);
+			PersistentGameData saved = SavedGame(play, out _);
 			Assert.Equal("main1", saved.CurrentLocation);
 			Assert.Equal(1, saved.Goods["smokebomb"].Single().NumberOfCharges);
 		}
@@ -122,13 +125,13 @@ public class CombatTests : IDisposable
 	{
 		using (PlaySession play = new PlaySession())
 		{
-			SaveGame(play.DataPath, () => Game.GameData.Health = 5);
+			SaveGame(play, () => Game.GameData.Health = 5);
 			string screen = play.Run(Travel + "wait 5;show;click OK;show");
 			Assert.Contains("Defeated(Clone)/Wagon <caravan1_dmg2>", screen);
 			Assert.Contains("Defeated(Clone)/Description \"Your wagon was wrecked. Repairs on the way back cost you 100 gold.\"", screen);
 			Assert.Contains("WorldUI(Clone)/PlayerHealthBar(Clone) [100%]", screen.Split("Defeated(Clone)/OK")[1]);
 			NoErrors(screen);
-			PersistentGameData saved = Saved(play.DataPath, out _);
+			PersistentGameData saved = SavedGame(play, out _);
 			Assert.Equal("main1", saved.CurrentLocation);
 			Assert.Equal(100, saved.Health);
 			Assert.True(saved.Gold <= 400);
@@ -136,7 +139,7 @@ public class CombatTests : IDisposable
 		using (PlaySession play = new PlaySession())
 		{
 			// Wrecked on the way home from Stonebridge, the player may go back there instead.
-			SaveGame(play.DataPath, () =>
+			SaveGame(play, () =>
 			{
 				Game.GameData.Health = 5;
 				Game.CurrentLocation = "main2";
@@ -145,7 +148,7 @@ public class CombatTests : IDisposable
 			string screen = play.Run(Travel + "wait 5;click OK;show;click Cancel");
 			Assert.Contains("okcanceldialog(Clone)/Description \"Go back home to Riverton (OK) or to Stonebridge (Cancel)?\"", screen);
 			NoErrors(screen);
-			Assert.Equal("main2", Saved(play.DataPath, out _).CurrentLocation);
+			Assert.Equal("main2", SavedGame(play, out _).CurrentLocation);
 		}
 	}
 
@@ -154,7 +157,7 @@ public class CombatTests : IDisposable
 	{
 		using (PlaySession play = new PlaySession())
 		{
-			SaveGame(play.DataPath, () => { });
+			SaveGame(play, () => { });
 			// Brom joins in Riverton; the wagon itself carries no weapon.
 			string screen = play.Run("click Save1;click OK;click EnterLocationButton(Clone);click OK;tap guard;"
 				+ "click RightDialog(Clone);show;click OK;click Leave;click MoveToLocationButton(Clone);click OK;wait 2;show;wait 3;show");
@@ -168,7 +171,6 @@ public class CombatTests : IDisposable
 	[Fact]
 	public void StatusEffectsChangeSpeedAttackAndHealthForTheirTimeAndARepeatRefreshesThem()
 	{
-		NewGame(dataPath_);
 		StatusEffectManager effects = new StatusEffectManager();
 		Assert.False(effects.ApplyEffect(null, "Unknown"));
 		Assert.True(effects.ApplyEffect(null, "Slowed"));
@@ -210,13 +212,11 @@ public class CombatTests : IDisposable
 	[Fact]
 	public void ThornsHalveABlowWhenReadyAndStrikeBackAfterTheAttackersBoostAndTheWagonsDefence()
 	{
-		PlayWorld(() =>
-		{
-			// On the first day the road is safe: only the goblin put there attacks.
-			Game.GameData.CurrentDay = 0;
-			Player.AddGood("crossbow", true);
-			Player.AddGood("thorns", true);
-		}, "click OK;click MoveToLocationButton(Clone);click OK");
+		// On the first day the road is safe: only the goblin put there attacks.
+		Game.GameData.CurrentDay = 0;
+		Player.AddGood("crossbow", true);
+		Player.AddGood("thorns", true);
+		Play("World", "click OK;click MoveToLocationButton(Clone);click OK");
 		Wagon wagon = Wagon.Instance;
 		Assert.Equal(1, wagon.CombatModifier.Defence);
 		Enemy goblin = Enemy.Spawn("goblin", wagon.transform.position + new Vector3(4, 0, 0));
@@ -234,21 +234,20 @@ public class CombatTests : IDisposable
 		Assert.Equal(goblinHealth, goblin.Health);
 		wagon.TakeDamage(1, goblin.transform.position, null);
 		Assert.Equal(78, Game.GameData.Health);
-		Program.Command(new List<string> { "wait", "2" });
+		Command("wait 2");
 		wagon.TakeDamage(10, goblin.transform.position, goblin);
 		Assert.Equal(71, Game.GameData.Health);
-		Assert.Equal(0, Host.ErrorCount);
 	}
 
 	[Fact]
 	public void AKilledEnemyDropsItsGoldInTheLargestPilesAndItsGoodsOnceAndCountsButAnEscortDoesNot()
 	{
-		PlayWorld(() => { }, "click OK");
+		Play("World", "click OK");
 		Treasure.SpawnTreasure(157, Vector3.zero);
 		// Both are struck down as they appear, before their first frame, and fade away.
 		Enemy.Spawn("shaman", new Vector3(3, 0, 0)).TakeDamage(1000, Vector3.zero, null);
 		Enemy.Spawn("brom", new Vector3(-3, 0, 0), 1).TakeDamage(1000, Vector3.zero, null);
-		Program.Command(new List<string> { "wait", "1" });
+		Command("wait 1");
 		Assert.Empty(UnityEngine.Object.FindObjectsOfType<Enemy>());
 
 		// 157 gold is a bar, a chest, a purse and 2 coins; the shaman's 12 are 2 purses and 2 coins, and its spices.
@@ -268,41 +267,37 @@ public class CombatTests : IDisposable
 		Assert.Equal(gold + 169, Game.GameData.Gold);
 		Assert.Equal(169, Game.GameData.ThisYearStats.MonsterDrops);
 		Assert.Single(Game.GameData.Goods["spices"]);
-		Assert.Equal(0, Host.ErrorCount);
 	}
 
 	[Fact]
 	public void AnEnemyThatLeavesTheRoadLeavesTheFightAndABossKeepsItsHealth()
 	{
-		PlayWorld(() => { }, "click OK");
+		Play("World", "click OK");
 		Enemy.FleePath = new List<Vector3> { new Vector3(10, 0, 0), new Vector3(12, 0, 0) };
 		Enemy goblin = Enemy.Spawn("goblin", new Vector3(11, 0, 0));
 		Enemy troll = Enemy.Spawn("troll", new Vector3(-11, 0, 0));
 		// A goblin that has stolen runs for the nearest end of the road and is gone.
 		goblin.UnitState = 1;
-		Program.Command(new List<string> { "wait", "0.5" });
+		Command("wait 0.5");
 		troll.TakeDamage(50, Vector3.zero, null);
 		int health = troll.Health;
 		UnityEngine.Object.Destroy(troll.gameObject);
-		Program.Command(new List<string> { "wait", "0.1" });
+		Command("wait 0.1");
 		Assert.Empty(UnityEngine.Object.FindObjectsOfType<Enemy>());
 		Assert.Empty(Unit.FindEnemies(new Vector3(11, 0, 0), 5, Wagon.Instance));
 		Assert.True(health < 200);
 		Assert.Equal(health, Game.GameData.Bosses["troll"].CurrentHealth);
-		Assert.Equal(0, Host.ErrorCount);
 	}
 
 	[Fact]
 	public void AWeaponFiresItsMagazineThenReloadsAndTheLastChargeOfAnItemRemovesIt()
 	{
-		PlayWorld(() =>
-		{
-			Game.GameData.CurrentDay = 0;
-			Player.ChangeVehicle("Caravan");
-			Player.AddGood("crossbow", true);
-			Player.AddGood("firebomb", true);
-			Game.GameData.Goods["firebomb"][0].NumberOfCharges = 1;
-		}, "click OK");
+		Game.GameData.CurrentDay = 0;
+		Player.ChangeVehicle("Caravan");
+		Player.AddGood("crossbow", true);
+		Player.AddGood("firebomb", true);
+		Game.GameData.Goods["firebomb"][0].NumberOfCharges = 1;
+		Play("World", "click OK");
 		Equipment crossbow = Player.EquippedItems.Single(e => e.EquipmentName == "crossbow");
 		Vector3 ahead = Wagon.Instance.transform.position + new Vector3(3, 0, 0);
 
@@ -323,17 +318,16 @@ public class CombatTests : IDisposable
 		string printed = string.Empty;
 		foreach (string command in new[] { "click MoveToLocationButton(Clone)", "click OK", "show" })
 		{
-			printed += Program.Command(command.Split(' ').ToList()) + Program.Command(new List<string> { "wait", "0.6" });
+			printed += Command(command) + Command("wait 0.6");
 		}
 		Assert.Contains("AbilityButton(Clone)#2/Charges \"1\"", printed);
 		Equipment firebomb = Player.EquippedItems.Single(e => e.EquipmentName == "firebomb");
 		firebomb.OnTapToFire(ahead);
 		Assert.Equal(0, firebomb.Good.NumberOfCharges);
-		printed = Program.Command(new List<string> { "wait", "0.1" }) + Program.Command(new List<string> { "show" });
+		printed = Command("wait 0.1") + Command("show");
 		Assert.Empty(Game.GameData.Goods["firebomb"]);
 		Assert.DoesNotContain("firebomb", printed);
 		Assert.Contains("AbilityButton(Clone)/Sprite <crossbow>", printed);
-		Assert.Equal(0, Host.ErrorCount);
 	}
 
 	static void Tick(Equipment equipment, int ticks)
@@ -349,83 +343,6 @@ public class CombatTests : IDisposable
 		for (int i = 0; i < ticks; i++)
 		{
 			effects.Update();
-		}
-	}
-
-	/// <summary>
-	/// Starts a new game in this process, changes it, then plays the commands on the world map; gives what they printed.
-	/// </summary>
-	string PlayWorld(Action change, string commands)
-	{
-		NewGame(dataPath_);
-		change();
-		Levels.Register();
-		ScreenManager.LoadLevel("World");
-		string printed = string.Empty;
-		foreach (string command in ("wait 1;" + commands).Split(';', StringSplitOptions.RemoveEmptyEntries))
-		{
-			printed += Program.Command(command.Split(' ').ToList()) + Program.Command(new List<string> { "wait", "1" });
-		}
-		Assert.Equal(0, Host.ErrorCount);
-		return printed;
-	}
-
-	public void Dispose()
-	{
-		if (Directory.Exists(dataPath_))
-		{
-			Directory.Delete(dataPath_, true);
-		}
-	}
-
-	/// <summary>
-	/// The game logged no error (the session gives them as lines that start with "!").
-	/// </summary>
-	static void NoErrors(string printed)
-	{
-		Assert.DoesNotContain(printed.Split('\n'), line => line.StartsWith("!"));
-	}
-
-	/// <summary>
-	/// Starts a new game in this process, with its save files in <paramref name="dataPath"/>, on the third day.
-	/// </summary>
-	static void NewGame(string dataPath)
-	{
-		CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
-		Host.Reset();
-		Host.ResourcesPath = Path.Combine(PlaySession.RepositoryRoot(), "Resources");
-		Host.PersistentDataPath = dataPath;
-		Game.Init();
-		Game.Cargo = Utilities.LoadJsonClass("data/Cargo", true);
-		Game.HasGameStarted = false;
-		Game.StartGame();
-		Game.GameData.CurrentDay = 2;
-	}
-
-	/// <summary>
-	/// Writes save slot 1 into <paramref name="dataPath"/>: a new game on the third day as <paramref name="change"/> leaves it.
-	/// </summary>
-	static void SaveGame(string dataPath, Action change)
-	{
-		NewGame(dataPath);
-		change();
-		Game.CurrentSaveFile = "save1.sav";
-		Game.Save();
-		Assert.Equal(0, Host.ErrorCount);
-	}
-
-	/// <summary>
-	/// The game in save slot 1 of <paramref name="dataPath"/>, and its script variables.
-	/// </summary>
-	static PersistentGameData Saved(string dataPath, out Dictionary<string, string> variables)
-	{
-		Host.PersistentDataPath = dataPath;
-		using (ES2Reader reader = ES2Reader.Create("save1.sav"))
-		{
-			reader.Read<string>();
-			PersistentGameData data = reader.Read<PersistentGameData>();
-			variables = reader.Read<Dictionary<string, string>>();
-			return data;
 		}
 	}
 }

@@ -1,9 +1,5 @@
-using System;
 using System.Collections.Generic;
-using System.Globalization;
-using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using SimpleJSON;
 using UnityEngine;
 using Xunit;
@@ -13,45 +9,16 @@ using Xunit;
 /// events shown one after another.
 /// </summary>
 [Collection("Game state")]
-public class GameCoreTests : IDisposable
+public class GameCoreTests : GameTest
 {
+	/// <summary>
+	/// A level with only a UI root, for the dialogs of events.
+	/// </summary>
 	public GameCoreTests()
 	{
-		CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
-		Host.Reset();
-		Host.ResourcesPath = Path.Combine(RepositoryRoot(), "Resources");
 		Host.RegisterLevel("GameCoreTest", () => new GameObject("UI Root").AddComponent<UIRoot>());
 		ScreenManager.LoadLevel("GameCoreTest");
 		Host.Frame();
-
-		Game.Init();
-		// Other tests put their own tables in place.
-		Game.Cargo = Utilities.LoadJsonClass("data/Cargo", true);
-		Game.HasGameStarted = false;
-		Game.StartGame();
-	}
-
-	/// <summary>
-	/// No script of the shipped data failed and nothing threw.
-	/// </summary>
-	public void Dispose()
-	{
-		Assert.Equal(0, Host.ErrorCount);
-	}
-
-	static string RepositoryRoot([CallerFilePath] string path = "")
-	{
-		return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(path), "..", ".."));
-	}
-
-	static void Click(string name)
-	{
-		Assert.Equal(string.Empty, Program.Command(new List<string> { "click", name }));
-		// The closed dialog is destroyed after half a second.
-		for (int i = 0; i < 30; i++)
-		{
-			Host.Frame();
-		}
 	}
 
 	[Fact]
@@ -82,7 +49,6 @@ public class GameCoreTests : IDisposable
 	[Fact]
 	public void LoadGivesBackWhatSaveWrote()
 	{
-		Host.PersistentDataPath = Directory.CreateTempSubdirectory().FullName;
 		Game.CurrentSaveFile = "save1.sav";
 		Player.AddGood("crossbow", true);
 		Player.AddGood("wine", true);
@@ -193,9 +159,9 @@ public class GameCoreTests : IDisposable
 		Host.Frame();
 		Assert.Equal(new[] { "1", "", "" }, new[] { "seen", "second", "third" }.Select(ScriptSystem.Lookup));
 
-		Click("OK");
+		Do("click OK");
 		Assert.Equal(new object[] { "1", "1", 0 }, new object[] { ScriptSystem.Lookup("second"), ScriptSystem.Lookup("third"), done });
-		Click("OK");
+		Do("click OK");
 		Assert.Equal(1, done);
 		Assert.Equal(string.Empty, ScriptSystem.Lookup("never"));
 
@@ -207,7 +173,7 @@ public class GameCoreTests : IDisposable
 		Game.NewDay(true, false, true, () => done++);
 		Host.Frame();
 		Assert.Equal(2, done);
-		Click("OK");
+		Do("click OK");
 		Assert.Equal(3, done);
 	}
 }

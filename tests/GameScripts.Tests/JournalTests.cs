@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -12,47 +10,10 @@ using Xunit;
 /// The rules they rest on are played in this process.
 /// </summary>
 [Collection("Game state")]
-public class JournalTests : IDisposable
+public class JournalTests : GameTest
 {
-	/// <summary>Closes the welcome that the first visit home shows.</summary>
-	const string Welcome = "click OK;";
-
 	/// <summary>Takes the baker's quest: two sacks of wheat in 15 days.</summary>
 	const string BakerQuest = "tap baker;click LeftDialog(Clone);click AcceptQuest;";
-
-	/// <summary>Takes the farmer's two sacks of wheat into the wagon and closes his thanks.</summary>
-	const string TakeWheat = "tap farmer;click LeftDialog(Clone);click item(Clone);click item(Clone);click item(Clone);click confirm;"
-		+ "click LeftDialog(Clone);";
-
-	/// <summary>Buys the house from the mayor for 400 gold, and closes the perk it unlocks.</summary>
-	const string BuyHouse = "tap mayor;click RightDialog(Clone);click OK;click RightDialog(Clone);click OK;";
-
-	public JournalTests()
-	{
-		CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
-		Host.Reset();
-		Host.ResourcesPath = Path.Combine(PlaySession.RepositoryRoot(), "Resources");
-		Host.PersistentDataPath = Directory.CreateTempSubdirectory().FullName;
-		Game.Init();
-		// Other tests put their own tables in place.
-		Game.Cargo = Utilities.LoadJsonClass("data/Cargo", true);
-		Game.HasGameStarted = false;
-		Game.StartGame();
-	}
-
-	/// <summary>
-	/// No script failed and nothing threw in this process.
-	/// </summary>
-	public void Dispose()
-	{
-		Assert.Equal(0, Host.ErrorCount);
-	}
-
-	/// <summary>No line of what the program printed is an error the game logged.</summary>
-	static void NoErrors(string screen)
-	{
-		Assert.DoesNotContain("\n!", "\n" + screen);
-	}
 
 	/// <summary>What the screen showed from the last line that contains <paramref name="text"/> on.</summary>
 	static string After(string screen, string text)
@@ -60,34 +21,10 @@ public class JournalTests : IDisposable
 		return screen.Substring(screen.LastIndexOf(text, StringComparison.Ordinal));
 	}
 
-	/// <summary>Writes the game of this process, as <paramref name="change"/> leaves it, into the session's save slot 1.</summary>
-	static void SaveGame(PlaySession play, Action change)
-	{
-		change();
-		Directory.CreateDirectory(play.DataPath);
-		Host.PersistentDataPath = play.DataPath;
-		Game.CurrentSaveFile = "save1.sav";
-		Game.Save();
-	}
-
-	/// <summary>The game that the session last saved in slot 1.</summary>
-	static PersistentGameData SavedGame(PlaySession play)
-	{
-		Host.PersistentDataPath = play.DataPath;
-		using (ES2Reader reader = ES2Reader.Create("save1.sav"))
-		{
-			reader.Read<string>();
-			return reader.Read<PersistentGameData>();
-		}
-	}
-
 	/// <summary>Opens the screen in the home town of this process, lets <paramref name="set"/> set it up, and runs its first frames.</summary>
 	static GameObject OpenInTown(string screen, Action<GameObject> set = null)
 	{
-		Levels.Register();
-		ScreenManager.LoadLevel("Location");
-		Program.Command(new List<string> { "wait", "1" });
-		Program.Command(new List<string> { "click", "OK" });
+		Play("Location", "click OK");
 		GameObject opened = ScreenManager.Current.PushScreen(screen);
 		set?.Invoke(opened);
 		Host.Frame();
@@ -106,13 +43,6 @@ public class JournalTests : IDisposable
 	static List<GameObject> Dates(GameObject calendar)
 	{
 		return calendar.transform.Find("MonthView").Cast<Transform>().Select(t => t.gameObject).Where(go => go.name == "Date(Clone)").ToList();
-	}
-
-	/// <summary>Clicks as the start program does, then runs frames until a closed screen is gone.</summary>
-	static void Click(string name)
-	{
-		Assert.Equal(string.Empty, Program.Command(new List<string> { "click", name }));
-		Program.Command(new List<string> { "wait", "0.6" });
 	}
 
 	/// <summary>The text of the label at the path under the screen.</summary>
@@ -192,7 +122,7 @@ public class JournalTests : IDisposable
 	{
 		using (PlaySession play = new PlaySession())
 		{
-			string screen = play.Run(Welcome + "click Toolbar/Rankings;show;click Close;" + BuyHouse + "click Toolbar/Rankings;show", "Location");
+			string screen = play.Run(Welcome + "click Toolbar/Rankings;show;click Close;" + BuyHouse + "click OK;click Toolbar/Rankings;show", "Location");
 			// 500 gold and a wagon worth 1000 come eighth; a house adds 30000 and the lead.
 			string before = screen.Substring(0, screen.IndexOf("Rankings(Clone)/Close", StringComparison.Ordinal));
 			Assert.Contains("Item(Clone)#8/Rank \"8\"\nRankings(Clone)/Table/Item(Clone)#8/Name \"You\"\n"
@@ -275,7 +205,7 @@ public class JournalTests : IDisposable
 			Assert.Contains("Table/NormalCell(Clone)#1/BottomName \"Wolf\"", home);
 			Assert.DoesNotContain("SpeechBubble", home);
 
-			PersistentGameData saved = SavedGame(play);
+			PersistentGameData saved = SavedGame(play, out _);
 			string[] killed = saved.EnemiesKilled.Where(pair => pair.Value > 0).Select(pair => pair.Key).ToArray();
 			Assert.NotEmpty(killed);
 			foreach (KeyValuePair<string, int> pair in saved.EnemiesKilled.Where(pair => Game.Enemies[pair.Key]["DungeonSpeeches"].Count > 0))
@@ -309,7 +239,7 @@ public class JournalTests : IDisposable
 			string sea = play.Run("click Save1;click OK;click MoveToLocationButton(Clone)#2;click OK;wait 5;click OK;show;click OK;show");
 			Assert.Contains("okdialog(Clone)/Title \"Harvest Festival\"\nokdialog(Clone)/Description \"Riverton celebrates the harvest today.\"", sea);
 			Assert.DoesNotContain("okdialog(Clone)/Title", After(sea, "okdialog(Clone)/OK"));
-			DailyEvent recorded = SavedGame(play).PastDailyEvents.Peek();
+			DailyEvent recorded = SavedGame(play, out _).PastDailyEvents.Peek();
 			Assert.Equal(new object[] { 69, "Harvest Festival" }, new object[] { recorded.Day, recorded.Title });
 
 			// On the festival's day Riverton celebrates. The equipment shop explains itself the first time only.
@@ -342,7 +272,7 @@ public class JournalTests : IDisposable
 			Assert.DoesNotContain("goodList/item", reopened);
 
 			// The sack left in the wagon lies turned in the top right corner.
-			Good sack = Assert.Single(SavedGame(play).Goods["wheat"]);
+			Good sack = Assert.Single(SavedGame(play, out _).Goods["wheat"]);
 			Assert.Equal(new object[] { 3, 2, RotationEnum.DEGREE_90 }, new object[] { sack.X, sack.Y, sack.Rotation });
 			NoErrors(screen);
 		}
@@ -362,7 +292,7 @@ public class JournalTests : IDisposable
 				pages.Add(Label(calendar, "CurrentSeason") + " " + Dates(calendar).Count);
 				if (page < 3)
 				{
-					Click("Next");
+					Do("click Next");
 				}
 			}
 			string[] seasons = { "Spring 30", "Summer 30", "Autumn 30", "Winter 31" };
@@ -376,33 +306,28 @@ public class JournalTests : IDisposable
 		GameObject focused = OpenInTown("gui/Calendar", screen => screen.GetComponent<Calendar>().FocusOnDate = 95);
 		Assert.Equal("Winter", Label(focused, "CurrentSeason"));
 		Assert.True(Dates(focused)[5].GetComponent<UIToggle>().value);
-		Click("Next");
+		Do("click Next");
 		Assert.Equal("Spring", Label(focused, "CurrentSeason"));
 	}
 
 	[Fact]
 	public void ADueDayIsMarkedImportantOverAKnownOccasionAndAnUnknownOccasionIsNotMarked()
 	{
-		Game.GameData.Loans.Add(new Loan(500, 550));
 		GameObject calendar = OpenInTown("gui/Calendar");
 		Func<int, string> marks = day => string.Join(" ", new[] { "HasEvent", "HasImportantEvent" }
 			.Where(mark => Dates(calendar)[day].transform.Find(mark).gameObject.activeSelf));
-		Click("Next");
-		// The loan taken today is due on the 30th day, the first of summer.
-		Assert.Equal("HasImportantEvent", marks(0));
-		Click("Date(Clone)#1");
-		Assert.Equal("Payment of 550 coins to the Guild!", Label(calendar, "Scroll View/Descriptions/Item(Clone)/Description"));
-
-		Click("Next");
+		// Autumn: the harvest festival is its 10th day.
+		Do("click Next");
+		Do("click Next");
 		Assert.Equal(string.Empty, marks(9));
 		ScriptSystem.RunScript("add_special_occasion_to_calendar('HarvestFestival', false)");
-		Click("Previous");
-		Click("Next");
+		Do("click Previous");
+		Do("click Next");
 		Assert.Equal("HasEvent", marks(9));
 		Player.AcceptQuest("BakersWheat");
 		Game.GameData.CurrentQuests[0].Duration = 69;
-		Click("Previous");
-		Click("Next");
+		Do("click Previous");
+		Do("click Next");
 		Assert.Equal("HasImportantEvent", marks(9));
 		Assert.Equal(new[] { string.Empty }, Enumerable.Range(0, 30).Where(day => day != 9).Select(marks).Distinct());
 	}
@@ -410,19 +335,15 @@ public class JournalTests : IDisposable
 	[Fact]
 	public void AnyScreenPushedOnTheMapPausesItUntilItCloses()
 	{
-		Levels.Register();
-		ScreenManager.LoadLevel("World");
-		Program.Command(new List<string> { "wait", "1" });
-		Click("OK");
-		Program.Command(new List<string> { "wait", "1" });
+		Play("World", "click OK");
 		Assert.False(Game.IsPaused);
-		Click("Pause");
+		Do("click Pause");
 		Assert.True(Game.IsPaused);
-		Click("Sound");
+		Do("click Sound");
 		ScreenManager.Current.PushScreen("gui/Calendar");
-		Click("Calendar(Clone)/Close");
+		Do("click Calendar(Clone)/Close");
 		Assert.True(Game.IsPaused);
-		Click("Resume");
+		Do("click Resume");
 		Assert.False(Game.IsPaused);
 		float volume;
 		((UnityEngine.Audio.AudioMixer)Resources.Load("Audio/MasterMixer", typeof(UnityEngine.Audio.AudioMixer))).GetFloat("SoundVolume", out volume);

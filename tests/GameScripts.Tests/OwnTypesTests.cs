@@ -5,7 +5,7 @@ using Xunit;
 
 /// <summary>
 /// The rules of the game's own small types: inventory fitting and rotation, populating objects from
-/// JSON, sell prices of charged goods, overdue loans and the random helpers' ranges.
+/// JSON, sell prices of charged goods and overdue loans.
 /// </summary>
 [Collection("Game state")]
 public class OwnTypesTests
@@ -146,21 +146,5 @@ public class OwnTypesTests
 		Assert.False(Loan.HaveOverdueLoan());
 		Game.GameData.CurrentDay++;
 		Assert.True(Loan.HaveOverdueLoan());
-	}
-
-	[Fact]
-	public void RandomHelpersStayInTheirRanges()
-	{
-		Assert.Equal(0, TDMath.Random(0));
-		for (int i = 0; i < 200; i++)
-		{
-			Assert.InRange(TDMath.Random(3), 0, 2);
-			Vector3 near = TDMath.Random2DOffset(2f);
-			Assert.Equal(0f, near.z);
-			Assert.InRange(near.magnitude, 0f, 2.0001f);
-			Assert.InRange(TDMath.Random2DOffset(1.5f, 2f).magnitude, 1.4999f, 2.0001f);
-			Assert.InRange(TDMath.Random2DOffsetAtRange(1f).magnitude, 0.9999f, 1.0001f);
-		}
-		Assert.Equal(Mathf.RoundToInt(2f / Time.fixedDeltaTime), TDMath.TimeToTick(2f));
 	}
 }

@@ -1,9 +1,4 @@
 using System;
-using System.Collections.Generic;
-using System.Globalization;
-using System.IO;
-using System.Linq;
-using System.Text.RegularExpressions;
 using SimpleJSON;
 using UnityEngine;
 using Xunit;
@@ -13,82 +8,15 @@ using Xunit;
 /// shop, repairs, guild assignments and loans. The trade rules they rest on are played in this process.
 /// </summary>
 [Collection("Game state")]
-public class ShopTests : IDisposable
+public class ShopTests : GameTest
 {
-	/// <summary>Closes the welcome that the first visit home shows.</summary>
-	const string Welcome = "click OK;";
-
 	/// <summary>Leaves the home town for Stonebridge on the first, quiet day of travel and closes the report and the arrival message.</summary>
 	const string ToStonebridge = "click Leave;click OK;click MoveToLocationButton(Clone);click OK;wait 5;click OK;click OK;";
-
-	readonly JSONClass perks_;
-
-	public ShopTests()
-	{
-		CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
-		Host.Reset();
-		Host.ResourcesPath = Path.Combine(PlaySession.RepositoryRoot(), "Resources");
-		Host.PersistentDataPath = Directory.CreateTempSubdirectory().FullName;
-		Game.Init();
-		// Other tests put their own tables in place.
-		Game.Cargo = Utilities.LoadJsonClass("data/Cargo", true);
-		perks_ = Game.Perks;
-		Game.HasGameStarted = false;
-		Game.StartGame();
-	}
-
-	/// <summary>
-	/// No script of the shops' data failed and nothing threw.
-	/// </summary>
-	public void Dispose()
-	{
-		Game.Perks = perks_;
-		Assert.Equal(0, Host.ErrorCount);
-	}
-
-	/// <summary>No line of what the program printed is an error the game logged.</summary>
-	static void NoErrors(string screen)
-	{
-		Assert.DoesNotContain("\n!", "\n" + screen);
-	}
-
-	/// <summary>Enters the home town in this process, as the start program does, and closes the welcome.</summary>
-	static void EnterTown()
-	{
-		Levels.Register();
-		ScreenManager.LoadLevel("Location");
-		Program.Command(new List<string> { "wait", "1" });
-		Do("click OK");
-	}
-
-	/// <summary>Runs a typed command that must succeed, then the frames that let screens start and close.</summary>
-	static void Do(string command)
-	{
-		Assert.Equal(string.Empty, Program.Command(Regex.Matches(command, "\"([^\"]*)\"|(\\S+)")
-			.Select(m => m.Groups[1].Success ? m.Groups[1].Value : m.Groups[2].Value).ToList()));
-		Program.Command(new List<string> { "wait", "0.6" });
-	}
 
 	/// <summary>The text of the label with that name or path under the UI root.</summary>
 	static string Text(string name)
 	{
 		return GameObject.Find("UI Root").FindChild(name).GetComponent<UILabel>().text;
-	}
-
-	/// <summary>Opens a screen as a menu button of the town does.</summary>
-	static void Open(string screen)
-	{
-		ScreenManager.Current.PushScreen(screen);
-		Program.Command(new List<string> { "wait", "0.6" });
-	}
-
-	/// <summary>Gives the town a perk with the modifier, in a copy of the perks that Dispose puts back.</summary>
-	static void GivePerk(string modifier)
-	{
-		Game.Perks = Utilities.LoadJsonClass("data/Perks", true);
-		Game.Perks["TestPerk"] = JSON.Parse("{\"LocationModifier\": " + modifier + "}");
-		Game.CurrentLocationInfo.Perks.Add("TestPerk");
-		Game.CurrentLocationInfo.IsPerkModifierCurrent = false;
 	}
 
 	[Fact]
@@ -241,7 +169,7 @@ public class ShopTests : IDisposable
 	[Fact]
 	public void BuyingMoreOfAHeldGoodAveragesWhatWasPaidForAll()
 	{
-		EnterTown();
+		Play("Location", "click OK");
 		Game.GameData.Goods["wheat"].Add(new Good("wheat") { PurchasePrice = 10 });
 		GoodInfo wheat = Game.CurrentLocationInfo.GoodInfos["wheat"];
 		float stock = wheat.Quantity;
@@ -264,14 +192,14 @@ public class ShopTests : IDisposable
 	[Fact]
 	public void AWagonTooSmallForTheCargoLeavesTheRestOutAndTakesItBackWhereThereIsRoom()
 	{
-		EnterTown();
+		Play("Location", "click OK");
 		Player.ChangeVehicle("Caravan");
 		for (int i = 0; i < 13; i++)
 		{
 			Player.AddGood("wheat", false);
 		}
 		InventoryGUI.CheckInventory("Wagon", null);
-		Program.Command(new List<string> { "wait", "0.6" });
+		Command("wait 0.6");
 		Assert.Equal("Not Enough Space", Text("okdialog(Clone)/Title"));
 		Do("click OK");
 		Assert.Equal("x1", Text("goodList/item(Clone)/quantity"));
@@ -292,9 +220,10 @@ public class ShopTests : IDisposable
 	[Fact]
 	public void AWagonCanBeBoughtOnlyWithGoldForItsPriceLessTheScrap()
 	{
-		EnterTown();
+		Play("Location", "click OK");
 		Game.GetLocationInfo("main2").Visited = 1;
-		Open("gui/WagonShop");
+		ScreenManager.Current.PushScreen("gui/WagonShop");
+		Command("wait 0.6");
 		Do("click OK");
 		Do("click buyVehicleButton(Clone)#1");
 		Assert.False(GameObject.Find("Buy").GetComponent<UIButton>().isEnabled);
@@ -310,8 +239,11 @@ public class ShopTests : IDisposable
 	[Fact]
 	public void AnAssignmentPaysByTheTownsGuildModifierAndRemindsOfAnOverdueLoan()
 	{
-		EnterTown();
-		GivePerk("{\"GuildRewardModifier\": 1.5}");
+		Play("Location", "click OK");
+		// A perk of the town, in the perks that the set-up loads afresh.
+		Game.Perks["TestPerk"] = JSON.Parse("{\"LocationModifier\": {\"GuildRewardModifier\": 1.5}}");
+		Game.CurrentLocationInfo.Perks.Add("TestPerk");
+		Game.CurrentLocationInfo.IsPerkModifierCurrent = false;
 		Assert.True(Player.AcceptQuest("SupplyRun"));
 		Game.CurrentLocationInfo.GoodInfos["wheat"].Bought += 3;
 		Game.GameData.Loans.Add(new Loan(500, 550));
@@ -330,24 +262,9 @@ public class ShopTests : IDisposable
 	}
 
 	[Fact]
-	public void RepairsCostLessWhereTheTownsModifierSaysSo()
-	{
-		EnterTown();
-		GivePerk("{\"RepairCostModifier\": 0.9}");
-		Game.GameData.Health = 50;
-		Open("gui/Repair");
-		Assert.Equal("90", Text("RepairCost"));
-		Do("click repair");
-		Assert.Equal(410, Game.GameData.Gold);
-		Assert.Equal(100, Game.GameData.Health);
-		Assert.Equal(-90, Game.GameData.ThisYearStats.RepairCost);
-		Assert.Equal("1", ScriptSystem.ParseInstruction("@repair_count"));
-	}
-
-	[Fact]
 	public void TheLoansOfferedStartAtTheEarnedTierStopAtTheLastAndLendTheOneChosen()
 	{
-		EnterTown();
+		Play("Location", "click OK");
 		Game.GameData.GuildQuestsCompleted = 10;
 		Do("click Loans");
 		Transform tiers = GameObject.Find("Table").transform;

@@ -64,27 +64,17 @@ public class StartTests
 	}
 
 	[Fact]
-	public void ContactUsAsksThenWritesTheMailWithTheSaveFiles()
+	public void ContactUsAsksThenWritesTheMailWithTheSaveFilesThatThereAre()
 	{
 		using (PlaySession play = new PlaySession())
 		{
-			play.Run("click Save1;click OK;click Leave");
-			play.Run("click ContactUs;click OK");
-			string[] mails = Directory.GetFiles(Path.Combine(play.DataPath, "outbox"));
-			Assert.Contains("Attachment: " + Path.Combine(play.DataPath, "save1.sav"), File.ReadAllText(mails[0]));
-		}
-	}
-
-	[Fact]
-	public void ContactUsAsksThenWritesTheMailWithNoSaveFiles()
-	{
-		using (PlaySession play = new PlaySession())
-		{
-			string screen = play.Run("click ContactUs;show;click Cancel;click ContactUs;click OK");
+			string screen = play.Run("click ContactUs;show;click Cancel;click ContactUs;click OK;click Save1;click OK;click Leave");
 			Assert.Contains("Description \"Send us an e-mail with your save files?\"", screen);
-			string[] mails = Directory.GetFiles(Path.Combine(play.DataPath, "outbox"));
-			Assert.Single(mails);
-			Assert.DoesNotContain("Attachment", File.ReadAllText(mails[0]));
+			string outbox = Path.Combine(play.DataPath, "outbox");
+			Assert.Single(Directory.GetFiles(outbox));
+			Assert.DoesNotContain("Attachment", File.ReadAllText(Path.Combine(outbox, "mail1.txt")));
+			play.Run("click ContactUs;click OK");
+			Assert.Contains("Attachment: " + Path.Combine(play.DataPath, "save1.sav"), File.ReadAllText(Path.Combine(outbox, "mail2.txt")));
 		}
 	}
 

@@ -1,7 +1,4 @@
 using System;
-using System.Collections.Generic;
-using System.Globalization;
-using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -11,55 +8,10 @@ using Xunit;
 /// in this process.
 /// </summary>
 [Collection("Game state")]
-public class TownTests : IDisposable
+public class TownTests : GameTest
 {
-	/// <summary>Closes the welcome that the first visit home shows.</summary>
-	const string Welcome = "click OK;";
-
-	/// <summary>Takes the farmer's two sacks of wheat into the wagon and closes his thanks.</summary>
-	const string TakeWheat = "tap farmer;click LeftDialog(Clone);click item(Clone);click item(Clone);click item(Clone);click confirm;"
-		+ "click LeftDialog(Clone);";
-
-	/// <summary>Buys the house from the mayor, which unlocks a perk.</summary>
-	const string BuyHouse = "tap mayor;click RightDialog(Clone);click OK;click RightDialog(Clone);";
-
 	/// <summary>The end of the town's screen with no companion, speech or dialog shown.</summary>
 	const string TownOnly = "LocationUI(Clone)/Menu/Leave \"Leave town\" [button]\nLocationUI(Clone)/ForSale(Clone) \"House\" [button]\n";
-
-	public TownTests()
-	{
-		CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
-		Host.Reset();
-		Host.ResourcesPath = Path.Combine(PlaySession.RepositoryRoot(), "Resources");
-		Host.PersistentDataPath = Directory.CreateTempSubdirectory().FullName;
-		Game.Init();
-		// Other tests put their own tables in place.
-		Game.Cargo = Utilities.LoadJsonClass("data/Cargo", true);
-		Game.HasGameStarted = false;
-		Game.StartGame();
-	}
-
-	/// <summary>
-	/// No script of the town's data failed and nothing threw.
-	/// </summary>
-	public void Dispose()
-	{
-		Assert.Equal(0, Host.ErrorCount);
-	}
-
-	/// <summary>No line of what the program printed is an error the game logged.</summary>
-	static void NoErrors(string screen)
-	{
-		Assert.DoesNotContain("\n!", "\n" + screen);
-	}
-
-	/// <summary>Enters the home town in this process, as the start program does.</summary>
-	static void EnterTown()
-	{
-		Levels.Register();
-		ScreenManager.LoadLevel("Location");
-		Program.Command(new List<string> { "wait", "1" });
-	}
 
 	[Fact]
 	public void TheTownOpensWithItsMenuByConditionAndTownsfolkByStateAndTheLeaveButtonGoesToTheMap()
@@ -273,8 +225,7 @@ public class TownTests : IDisposable
 	public void AtAnotherTownStateOnlyTheTownsfolkOfThatStateAppear()
 	{
 		Game.CurrentLocationInfo.LocationState = 1;
-		EnterTown();
-		Program.Command(new List<string> { "click", "OK" });
+		Play("Location", "click OK");
 
 		Assert.NotNull(GameObject.Find("builder"));
 		// The townsfolk in the data come at the first state: the placed ones stay silent or, if they may, hide.
@@ -285,7 +236,7 @@ public class TownTests : IDisposable
 	[Fact]
 	public void TheHouseKeeperSaysTheFirstLineOfTheHighestPriorityThatHoldsThenFallsSilent()
 	{
-		EnterTown();
+		Play("Location");
 		Game.GameData.Health = 10;
 		GameObject house = ScreenManager.Current.PushScreen("gui/HeroHouse");
 		Host.Frame();
@@ -301,13 +252,13 @@ public class TownTests : IDisposable
 	[Fact]
 	public void StorageConfirmedWithNothingMovedKeepsWhatIsStored()
 	{
-		EnterTown();
+		Play("Location");
 		Game.GameData.GoodsInStorage["wheat"].Add(new Good("wheat"));
 		InventoryGUI.CurrentGoodDiscarded = null;
 		ScreenManager.Current.PushScreen("gui/inventoryui").GetComponent<InventoryGUI>().AccessStorage = true;
 		Host.Frame();
 
-		Assert.Equal(string.Empty, Program.Command(new List<string> { "click", "confirm" }));
+		Assert.Equal(string.Empty, Command("click confirm"));
 		Assert.Single(Game.GameData.GoodsInStorage["wheat"]);
 	}
 }

@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -11,10 +9,8 @@ using Xunit;
 /// rumours, the rate prompt and the poster level. The rules they rest on are played in this process.
 /// </summary>
 [Collection("Game state")]
-public class WorldTests : IDisposable
+public class WorldTests : GameTest
 {
-	readonly string dataPath_ = Path.Combine(Path.GetTempPath(), "wagons-" + Guid.NewGuid().ToString("N"));
-
 	/// <summary>Closes the first-departure message that every new game shows on the map.</summary>
 	const string Depart = "click OK;";
 
@@ -106,7 +102,7 @@ public class WorldTests : IDisposable
 			Assert.Contains("HintMessage(Clone) \"You have heard no rumours yet.\"", none);
 			Assert.DoesNotContain("HintMessage(Clone)/Date", none);
 
-			SaveGame(play.DataPath, () =>
+			SaveGame(play, () =>
 			{
 				List<Rumor> rumors = Game.GameData.Rumors;
 				Game.GameData.CurrentDay = 5;
@@ -165,11 +161,9 @@ public class WorldTests : IDisposable
 	[Fact]
 	public void FogClearsFarAroundVisitedTownsAndLittleAroundKnownOnes()
 	{
-		PlayWorld(() =>
-		{
-			Game.GameData.KnownTowns.Add("main3");
-			Game.GetLocationInfo("main3").Visited = 1;
-		}, Depart);
+		Game.GameData.KnownTowns.Add("main3");
+		Game.GetLocationInfo("main3").Visited = 1;
+		Play("World", Depart);
 		List<Vector3> fog = WorldController.FogOfWar.transform.Cast<Transform>().Select(t => t.position).ToList();
 		// (30, 0) is 16 from visited Saltmere and 10 from Stonebridge, known but not visited.
 		Assert.DoesNotContain(new Vector3(30, 0, 0), fog);
@@ -181,8 +175,8 @@ public class WorldTests : IDisposable
 	[Fact]
 	public void AnOwnedPerkShowsItsConditionAsCompleted()
 	{
-		string screen = PlayWorld(() => Game.GetLocationInfo("main1").Perks.Add("RivertonGranary"),
-			Depart + "click LocationInfo(Clone)#1/LocationPerkButton;show;click ConditionButton;show");
+		Game.GetLocationInfo("main1").Perks.Add("RivertonGranary");
+		string screen = Play("World", Depart + "click LocationInfo(Clone)#1/LocationPerkButton;show;click ConditionButton;show");
 		Assert.Contains("PerksTable/Perk(Clone)#1 [ ]", screen);
 		Assert.Contains("LocationUnlockCondition(Clone)/ConditionText \"Buy 10 wheat in Riverton.\"", screen);
 		Assert.Contains("LocationUnlockCondition(Clone)/Progress/ProgressText \"Completed\"", screen);
@@ -191,72 +185,9 @@ public class WorldTests : IDisposable
 	[Fact]
 	public void ARumourPansTheCameraToItsTownWhenTheTownIsKnown()
 	{
-		PlayWorld(() =>
-		{
-			Game.GameData.KnownTowns.Add("main3");
-			Player.HeardRumor(Game.GameData.Rumors[1]);
-		}, Depart + "click Hint;wait 5");
+		Game.GameData.KnownTowns.Add("main3");
+		Player.HeardRumor(Game.GameData.Rumors[1]);
+		Play("World", Depart + "click Hint;wait 5");
 		Assert.InRange(Camera.main.transform.position.x, 30f, 40f);
-	}
-
-	public void Dispose()
-	{
-		if (Directory.Exists(dataPath_))
-		{
-			Directory.Delete(dataPath_, true);
-		}
-	}
-
-	/// <summary>
-	/// The game logged no error (the session gives them as lines that start with "!").
-	/// </summary>
-	static void NoErrors(string printed)
-	{
-		Assert.DoesNotContain(printed.Split('\n'), line => line.StartsWith("!"));
-	}
-
-	/// <summary>
-	/// Starts a new game in this process, changes it, then plays the commands on the world map; gives what they printed.
-	/// </summary>
-	string PlayWorld(Action change, string commands)
-	{
-		NewGame(dataPath_);
-		change();
-		Levels.Register();
-		ScreenManager.LoadLevel("World");
-		string printed = string.Empty;
-		foreach (string command in ("wait 1;" + commands).Split(';', StringSplitOptions.RemoveEmptyEntries))
-		{
-			printed += Program.Command(command.Split(' ').ToList()) + Program.Command(new List<string> { "wait", "1" });
-		}
-		Assert.Equal(0, Host.ErrorCount);
-		return printed;
-	}
-
-	/// <summary>
-	/// Starts a new game in this process, with its save files in <paramref name="dataPath"/>.
-	/// </summary>
-	static void NewGame(string dataPath)
-	{
-		CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
-		Host.Reset();
-		Host.ResourcesPath = Path.Combine(PlaySession.RepositoryRoot(), "Resources");
-		Host.PersistentDataPath = dataPath;
-		Game.Init();
-		Game.Cargo = Utilities.LoadJsonClass("data/Cargo", true);
-		Game.HasGameStarted = false;
-		Game.StartGame();
-	}
-
-	/// <summary>
-	/// Writes save slot 1 into <paramref name="dataPath"/>: a new game as <paramref name="change"/> leaves it.
-	/// </summary>
-	static void SaveGame(string dataPath, Action change)
-	{
-		NewGame(dataPath);
-		change();
-		Game.CurrentSaveFile = "save1.sav";
-		Game.Save();
-		Assert.Equal(0, Host.ErrorCount);
 	}
 }
