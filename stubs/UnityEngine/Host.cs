@@ -80,31 +80,6 @@ namespace UnityEngine
         {
             Input.buttons_[button] = down;
         }
-
-        /// <summary>The fingers on the screen (their positions) from the coming frame on; none for no touch.</summary>
-        public static void SetTouches(params Vector2[] positions)
-        {
-            Input.touches_ = Array.ConvertAll(positions, p => new Touch { position = p });
-        }
-
-        /// <summary>Holds a key down (or lets it go) from the coming frame on.</summary>
-        public static void SetKey(KeyCode key, bool down)
-        {
-            if (down)
-            {
-                Input.keys_.Add(key);
-            }
-            else
-            {
-                Input.keys_.Remove(key);
-            }
-        }
-
-        /// <summary>The value of an input axis (e.g. "Mouse ScrollWheel") for the coming frame only.</summary>
-        public static void SetAxis(string axisName, float value)
-        {
-            Input.axes_[axisName] = value;
-        }
     }
 
     public static class Time

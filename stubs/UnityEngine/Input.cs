@@ -32,9 +32,7 @@ namespace UnityEngine
         internal static readonly bool[] buttons_ = new bool[3];
         static readonly bool[] frame_ = new bool[3];
         static readonly bool[] previous_ = new bool[3];
-        internal static Touch[] touches_ = new Touch[0];
-        internal static readonly HashSet<KeyCode> keys_ = new HashSet<KeyCode>();
-        internal static readonly Dictionary<string, float> axes_ = new Dictionary<string, float>();
+        static readonly Touch[] touches_ = new Touch[0];
 
         internal static void BeginFrame()
         {
@@ -44,7 +42,6 @@ namespace UnityEngine
         internal static void EndFrame()
         {
             frame_.CopyTo(previous_, 0);
-            axes_.Clear();
         }
 
         internal static void Reset()
@@ -53,9 +50,6 @@ namespace UnityEngine
             System.Array.Clear(buttons_);
             System.Array.Clear(frame_);
             System.Array.Clear(previous_);
-            touches_ = new Touch[0];
-            keys_.Clear();
-            axes_.Clear();
         }
 
         /// <summary>Screen pixels, origin bottom left.</summary>
@@ -64,15 +58,12 @@ namespace UnityEngine
         public static bool GetMouseButton(int button) { return frame_[button]; }
         public static bool GetMouseButtonDown(int button) { return frame_[button] && !previous_[button]; }
         public static bool GetMouseButtonUp(int button) { return !frame_[button] && previous_[button]; }
+        // The console host has the mouse only: no touches, keys or axes.
         public static int touchCount { get { return touches_.Length; } }
         public static Touch[] touches { get { return (Touch[])touches_.Clone(); } }
         public static Touch GetTouch(int index) { return touches_[index]; }
-        public static bool GetKey(KeyCode key) { return keys_.Contains(key); }
-
-        public static float GetAxis(string axisName)
-        {
-            return axes_.TryGetValue(axisName, out float v) ? v : 0;
-        }
+        public static bool GetKey(KeyCode key) { return false; }
+        public static float GetAxis(string axisName) { return 0; }
     }
 
     public enum EventType
