@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using SimpleJSON;
 using UnityEngine;
 
@@ -369,15 +368,6 @@ public static class Game
 
         StatusEffectManager.LoadEffectsLookup();
 
-        foreach (MethodInfo method in typeof(ScriptSystem).GetMethods())
-        {
-            ScriptVarAttribute attribute = method.GetCustomAttribute<ScriptVarAttribute>();
-            if (attribute != null)
-            {
-                ScriptSystem.NotableScriptVariables[method.Name] = attribute;
-            }
-        }
-
         ScriptSystem.ParseScriptFile("Scripts/Init");
     }
 
@@ -397,16 +387,6 @@ public static class Game
 
         CurrentLocation = "main1";
         GameData.KnownTowns.Add(CurrentLocation);
-        if (TestingHelper.UnlockAllRoutes)
-        {
-            foreach (LocationWaypoint town in GetTowns())
-            {
-                foreach (LocationWaypoint other in town.GetConnectedTowns(true))
-                {
-                    GameData.UnlockedRoutes.Add(new KeyValuePair<string, string>(town.ID, other.ID));
-                }
-            }
-        }
 
         Player.ChangeVehicle(GameData.Vehicle);
 

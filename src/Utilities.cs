@@ -71,9 +71,8 @@ public static class Utilities
     /// fields keep their values. JSON Data fields (JSONNode-typed) are left alone. A field marked
     /// [PopulateFromScript] takes ScriptSystem.ParseExpressionScript(value) instead of the value.
     /// Values: int, float, bool and string as JSON values; enums by name; Color as [r, g, b, a?];
-    /// Vector2 and Vector3 as [x, y, z?]; a class field as an object (the field's object is
-    /// populated, or one is created when it is null); Dictionary&lt;string, T&gt; as an object;
-    /// List&lt;T&gt; as an array.
+    /// a class field as an object (the field's object is populated, or one is created when it is
+    /// null); Dictionary&lt;string, T&gt; as an object; List&lt;T&gt; as an array.
     /// An object may name its concrete class with the key "Type", as the elements of
     /// List&lt;CombatEffect&gt; and List&lt;AIAction&gt; do: {"Type": "AttackTarget", "Damage": 5}.
     /// New objects are built through their class's (JSONClass) constructor when it has one.
@@ -126,11 +125,6 @@ public static class Utilities
         {
             return new Color(value[0].AsFloat, value[1].AsFloat, value[2].AsFloat, value.Count > 3 ? value[3].AsFloat : 1f);
         }
-        if (type == typeof(Vector2) || type == typeof(Vector3))
-        {
-            Vector3 vector = new Vector3(value[0].AsFloat, value[1].AsFloat, value.Count > 2 ? value[2].AsFloat : 0f);
-            return type == typeof(Vector2) ? (object)(Vector2)vector : vector;
-        }
         if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
         {
             IList list = (IList)Activator.CreateInstance(type);
@@ -159,10 +153,6 @@ public static class Utilities
         if (typeName.Length > 0)
         {
             type = type.Assembly.GetType(typeName);
-            if (type == null)
-            {
-                throw new ArgumentException("Unknown Type \"" + typeName + "\" in " + data.ToString());
-            }
         }
         ConstructorInfo constructor = type.GetConstructor(new Type[] { typeof(JSONClass) });
         if (constructor != null)

@@ -32,12 +32,6 @@ public class EventDelegate
         callback_ = callback;
     }
 
-    public EventDelegate(MonoBehaviour target, string methodName)
-    {
-        this.target = target;
-        this.methodName = methodName;
-    }
-
     /// <summary>
     /// Calls the callback, or the named method on the target. A delegate whose target is gone does nothing.
     /// </summary>

@@ -35,7 +35,7 @@ namespace UnityEngine
             Engine.levels_[name] = build;
         }
 
-        /// <summary>Runs one whole frame: Starts, FixedUpdate, Update, coroutines, LateUpdate, OnGUI, end-of-frame destroys and level loads, then the clock.</summary>
+        /// <summary>Runs one whole frame: the level loads asked for since the last one's scripts, Starts, FixedUpdate, Update, coroutines, LateUpdate, OnGUI, end-of-frame destroys, then the clock.</summary>
         public static void Frame()
         {
             Engine.Frame();
@@ -85,10 +85,9 @@ namespace UnityEngine
     public static class Time
     {
         internal const float Step = 0.02f;
+        /// <summary>Simulated seconds since the start (scaled by timeScale).</summary>
         internal static double time_;
 
-        /// <summary>Simulated seconds since the start (scaled by timeScale).</summary>
-        public static float time { get { return (float)time_; } }
         public static float deltaTime { get { return Step * timeScale; } }
         public static float fixedDeltaTime { get { return Step; } }
         public static float timeScale { get; set; } = 1;
@@ -578,6 +577,7 @@ namespace UnityEngine
         {
             Input.BeginFrame();
             asyncLoadDone_ = false;
+            RunLoads();
             SendAll(null);
             if (Time.timeScale > 0)
             {
@@ -600,7 +600,6 @@ namespace UnityEngine
                     DestroyNow(target);
                 }
             }
-            RunLoads();
             destroys_.RemoveAll(d => d.target.destroyed_);
             behaviours_.RemoveAll(b => b.destroyed_);
 

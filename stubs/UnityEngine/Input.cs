@@ -6,7 +6,6 @@ namespace UnityEngine
 {
     public enum KeyCode
     {
-        None = 0,
         A = 97,
         C = 99,
         D = 100,
@@ -135,7 +134,6 @@ namespace UnityEngine
         public bool orthographic;
         public float orthographicSize = 5;
         public float nearClipPlane = 0.3f;
-        public float farClipPlane = 1000;
 
         public Camera()
         {

@@ -155,7 +155,6 @@ namespace UnityEngine
         }
 
         public Transform transform { get { return transform_; } }
-        public GameObject gameObject { get { return this; } }
         public string tag { get { return tag_; } set { tag_ = value; } }
         public int layer { get; set; }
         public bool activeSelf { get { return activeSelf_; } }
@@ -343,7 +342,6 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() { return gameObject_.GetComponent<T>(); }
-        public Component GetComponent(Type type) { return gameObject_.GetComponent(type); }
         public T[] GetComponents<T>() { return gameObject_.GetComponents<T>(); }
         public T GetComponentInChildren<T>(bool includeInactive = false) { return gameObject_.GetComponentInChildren<T>(includeInactive); }
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return gameObject_.GetComponentsInChildren<T>(includeInactive); }
@@ -472,11 +470,6 @@ namespace UnityEngine
                 }
                 return t;
             }
-        }
-
-        public void SetParent(Transform parent)
-        {
-            SetParent(parent, true);
         }
 
         /// <summary>Moves under <paramref name="parent"/> (null: a root), keeping the world position, rotation and scale if asked.</summary>

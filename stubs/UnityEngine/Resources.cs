@@ -9,9 +9,7 @@
 //     "name": "Dialog",              name (default: the file name)
 //     "tag": "Template",             optional (default "Untagged")
 //     "active": false,               optional (default true)
-//     "layer": 5,                    optional
-//     "position": [0, 120, 0],       local position, optional; "scale": [1, 1, 1] and "rotation": [0, 0, 90]
-//                                    (Euler degrees) likewise
+//     "position": [0, 120, 0],       local position, optional; "scale": [1, 1, 1] likewise
 //     "components": [ { "type": "UILabel", "text": "Hello" }, ... ],
 //     "children": [ { "name": "OK", ... }, ... ]
 //   }
@@ -21,7 +19,7 @@
 // failing a field, a public property with a setter of that name is set ("enabled": false works on any
 // behaviour). Values:
 //   numbers, strings, booleans; an enum by name ("Left", or "A, B" for flags) or number;
-//   Vector2/Vector3/Vector4/Quaternion [x, y, (z, w)], Color [r, g, b(, a)], Rect [x, y, width, height];
+//   Vector2/Vector3 [x, y(, z)], Color [r, g, b(, a)];
 //   a [Serializable] class or struct as a JSON object of its fields; arrays and List<T> as JSON arrays;
 //   a reference to an object of this prefab as its path from the root: "" or "." is the root, "A/B" a
 //     descendant; for a Component-typed field the first component of the field's type on that object, or
@@ -258,10 +256,8 @@ namespace UnityEngine
                         case "name": go.name = p.Value.GetString(); break;
                         case "tag": go.tag = p.Value.GetString(); break;
                         case "active": go.activeSelf_ = p.Value.GetBoolean(); break;
-                        case "layer": go.layer = p.Value.GetInt32(); break;
                         case "position": go.transform.localPosition_ = (Vector3)Convert(p.Value, typeof(Vector3)); break;
                         case "scale": go.transform.localScale_ = (Vector3)Convert(p.Value, typeof(Vector3)); break;
-                        case "rotation": go.transform.localRotation_ = Quaternion.Euler((Vector3)Convert(p.Value, typeof(Vector3))); break;
                         case "components": break;
                         case "children": break;
                         default: Error("unknown key '" + p.Name + "' on " + go.name); break;
@@ -407,15 +403,12 @@ namespace UnityEngine
             {
                 return System.Convert.ChangeType(json.GetDouble(), type, CultureInfo.InvariantCulture);
             }
-            if (type == typeof(Vector2) || type == typeof(Vector3) || type == typeof(Vector4) || type == typeof(Quaternion) || type == typeof(Color) || type == typeof(Rect))
+            if (type == typeof(Vector2) || type == typeof(Vector3) || type == typeof(Color))
             {
                 float[] f = Floats(json);
                 Array.Resize(ref f, 4);
                 if (type == typeof(Vector2)) return new Vector2(f[0], f[1]);
                 if (type == typeof(Vector3)) return new Vector3(f[0], f[1], f[2]);
-                if (type == typeof(Vector4)) return new Vector4(f[0], f[1], f[2], f[3]);
-                if (type == typeof(Quaternion)) return new Quaternion(f[0], f[1], f[2], f[3]);
-                if (type == typeof(Rect)) return new Rect(f[0], f[1], f[2], f[3]);
                 return new Color(f[0], f[1], f[2], json.GetArrayLength() > 3 ? f[3] : 1);
             }
             if (typeof(Object).IsAssignableFrom(type))

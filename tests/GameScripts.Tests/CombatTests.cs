@@ -145,8 +145,10 @@ public class CombatTests : GameTest
 				Game.CurrentLocation = "main2";
 				Game.ArriveAtLocation();
 			});
-			string screen = play.Run(Travel + "wait 5;click OK;show;click Cancel");
+			string screen = play.Run(Travel + "wait 5;click OK;show;click Cancel;show", seed: 27);
 			Assert.Contains("okcanceldialog(Clone)/Description \"Go back home to Riverton (OK) or to Stonebridge (Cancel)?\"", screen);
+			// With seed 27 an enemy of the old map reaches for the screen right after Cancel; the new map's screen stays under "UI Root".
+			Assert.Contains("WorldUI(Clone)/PlayerHealthBar(Clone) [100%]", screen.Split("okcanceldialog(Clone)/Cancel")[1]);
 			NoErrors(screen);
 			Assert.Equal("main2", SavedGame(play, out _).CurrentLocation);
 		}

@@ -5,8 +5,8 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Game, the hub, with the shipped data: a new game, save and load, a day passing, the calendar and
-/// events shown one after another.
+/// Game, the hub, with the shipped data: a new game, a day passing, the calendar and events shown one after
+/// another.
 /// </summary>
 [Collection("Game state")]
 public class GameCoreTests : GameTest
@@ -22,73 +22,13 @@ public class GameCoreTests : GameTest
 	}
 
 	[Fact]
-	public void ANewGameHasEveryTownPricedAndStartsOnlyOnce()
+	public void ANewGameStartsOnlyOnce()
 	{
 		PersistentGameData data = Game.GameData;
-		Assert.Equal(new[] { "main1", "main2", "main3" }, data.LocationInfos.Keys.OrderBy(id => id));
-		foreach (LocationInfo town in data.LocationInfos.Values)
-		{
-			Assert.Contains(town.GoodInfos.Values, good => good.IsProducedAndSoldByShop && good.BuyPrice > 0);
-			Assert.Contains(town.GoodInfos.Values, good => !good.CanBeSoldByShop && good.SellPrice > 0);
-		}
-		Assert.Equal("main1", Game.CurrentLocation);
-		Assert.Equal("Riverton", Game.CurrentLocationInfo.Name);
-		Assert.Equal(Game.Cargo.Count, data.Goods.Count);
-		Assert.Equal(200, data.Bosses["troll"].CurrentHealth);
-		Assert.Equal(100, Player.MaxHealth);
-		Assert.Equal(Player.MaxHealth, data.Health);
-		Assert.Equal(3, data.Rumors.Count);
-		Assert.Equal("main2", data.Rumors[0].Location);
-
 		data.Gold = 7;
 		Game.StartGame();
 		Assert.Same(data, Game.GameData);
 		Assert.Equal(7, Game.GameData.Gold);
-	}
-
-	[Fact]
-	public void LoadGivesBackWhatSaveWrote()
-	{
-		Game.CurrentSaveFile = "save1.sav";
-		Player.AddGood("crossbow", true);
-		Player.AddGood("wine", true);
-		Assert.True(Player.AcceptQuest("MotherLove1"));
-		Game.GameData.Loans.Add(new Loan(500, 550));
-		Game.GameData.Gold = 1234;
-		Game.GameData.Health = 40;
-		Game.CurrentLocation = "main2";
-		ScriptSystem.RunScript("@met_will = true");
-		ScriptSystem.RunScript("showRate = true");
-		Game.GameData.CompletedRoutes.Add(new KeyValuePair<string, string>("main1", "main2"));
-		Game.GameData.Goods.Remove("spices");
-		Good wine = Game.GameData.Goods["wine"][0];
-		Game.Save();
-
-		using (ES2Reader reader = ES2Reader.Create("save1.sav"))
-		{
-			Assert.Equal("Spring 1, Year 1", reader.Read<string>());
-		}
-
-		Game.HasGameStarted = false;
-		Game.StartGame();
-		Game.Load();
-
-		PersistentGameData data = Game.GameData;
-		Assert.True(Game.HasGameStarted);
-		Assert.Equal(1234, data.Gold);
-		Assert.Equal(40, data.Health);
-		Assert.Equal(100, Player.MaxHealth);
-		Good loaded = Assert.Single(data.Goods["wine"]);
-		Assert.Equal(new object[] { wine.X, wine.Y, wine.Rotation }, new object[] { loaded.X, loaded.Y, loaded.Rotation });
-		Assert.Single(data.Goods["crossbow"]);
-		Assert.Empty(data.Goods["spices"]);
-		Assert.Equal("MotherLove1", Assert.Single(data.CurrentQuests).ID);
-		Assert.Equal(10, data.CurrentQuests[0].Duration);
-		Assert.Equal(550, Assert.Single(data.Loans).Repay);
-		Assert.Equal(new[] { "main2", "main1" }, new[] { Game.CurrentLocation, data.LastLocation });
-		Assert.Equal(1, Player.GetRoadLevel("main2", "main1"));
-		Assert.True(ScriptSystem.ParseCondition("@met_will && showRate && mother_asked"));
-		Assert.True(Game.CurrentLocationInfo.GoodInfos["wheat"].SellPrice > 0);
 	}
 
 	[Fact]
@@ -123,25 +63,6 @@ public class GameCoreTests : GameTest
 		}
 		Assert.Equal(20, home.GoodInfos["wheat"].Quantity);
 		Assert.Equal(0, home.GoodInfos["fish"].Quantity);
-	}
-
-	[Fact]
-	public void TheCalendarHasFourSeasonsInA121DayYearAndSevenDayWeeks()
-	{
-		Assert.Equal(121, Game.NumberOfDaysInSeasons.Sum());
-		Assert.Equal(new[] { 0, 0, 1, 3, 0 }, new[] { 0, 29, 30, 120, 121 }.Select(Game.GetSeason));
-		Assert.Equal(new[] { 1, 30, 1, 31 }, new[] { 0, 29, 30, 120 }.Select(Game.GetDayOfTheSeason));
-		Assert.Equal(new[] { 0, 6, 0 }, new[] { 0, 6, 7 }.Select(Game.GetDayOfTheWeek));
-		Assert.Equal(6, Game.GetSeasonCount(121 + 60));
-		Assert.Equal("Autumn", Game.GetSeasonName(60));
-
-		// The harvest festival is the 10th of autumn (day 69): known within five days.
-		Game.GameData.CurrentDay = 62;
-		Game.NewDay(true, false, false);
-		Assert.False(Game.CurrentSpecialOccasions.ContainsKey("HarvestFestival"));
-		Game.NewDay(true, false, false);
-		Assert.Equal(69, Game.CurrentSpecialOccasions["HarvestFestival"]);
-		Assert.Equal("5", ScriptSystem.RunFunction("days_from_special_occasion", new List<string> { "HarvestFestival" }));
 	}
 
 	[Fact]

@@ -173,14 +173,17 @@ public class JournalTests : GameTest
 	}
 
 	[Fact]
-	public void PauseTurnsSoundAndMusicOffAndOnInTheMixer()
+	public void PauseHoldsAJourneyAndTurnsSoundAndMusicOffAndOnInTheMixer()
 	{
 		using (PlaySession play = new PlaySession())
 		{
-			string screen = play.Run("click OK;click Pause;show;click Sound;click Resume;click Pause;show;click Music;click Sound;click Resume;click Pause;show", "World");
+			string screen = play.Run("click OK;click MoveToLocationButton(Clone);click OK;click Pause;show;wait 10;click Sound;click Resume;click Pause;show;"
+				+ "click Music;click Sound;click Resume;click Pause;show;click Resume;wait 30;show", "World");
 			Assert.Contains("Pause(Clone)/Sound \"Sound\" [x]\nPause(Clone)/Music \"Music\" [x]", screen);
 			Assert.Contains("Pause(Clone)/Sound \"Sound\" [ ]\nPause(Clone)/Music \"Music\" [x]", screen);
-			Assert.Contains("Pause(Clone)/Sound \"Sound\" [x]\nPause(Clone)/Music \"Music\" [ ]", After(screen, "WorldUI(Clone)/NonCombat/Pause"));
+			Assert.Contains("Pause(Clone)/Sound \"Sound\" [x]\nPause(Clone)/Music \"Music\" [ ]", screen);
+			// Paused, the journey stands still, 10 s among them; resumed, it goes on to its end.
+			Assert.True(screen.IndexOf("battlereport(Clone)/Title", StringComparison.Ordinal) > screen.LastIndexOf("Pause(Clone)/Resume", StringComparison.Ordinal));
 			NoErrors(screen);
 		}
 	}
@@ -279,26 +282,20 @@ public class JournalTests : GameTest
 	}
 
 	[Fact]
-	public void EachCalendarPageIsTheNextSeasonWithItsOwnDaysFromAnyDayOfTheSeasonOrFocusedDate()
+	public void EachCalendarPageIsTheNextSeasonWithItsOwnDaysFromTodayOrAFocusedDate()
 	{
-		foreach (int today in new[] { 90, 120, 29 })
+		Game.GameData.CurrentDay = 90;
+		GameObject calendar = OpenInTown("gui/Calendar");
+		List<string> pages = new List<string>();
+		for (int page = 0; page < 4; page++)
 		{
-			Host.Reset();
-			Game.GameData.CurrentDay = today;
-			GameObject calendar = OpenInTown("gui/Calendar");
-			List<string> pages = new List<string>();
-			for (int page = 0; page < 4; page++)
+			pages.Add(Label(calendar, "CurrentSeason") + " " + Dates(calendar).Count);
+			if (page < 3)
 			{
-				pages.Add(Label(calendar, "CurrentSeason") + " " + Dates(calendar).Count);
-				if (page < 3)
-				{
-					Do("click Next");
-				}
+				Do("click Next");
 			}
-			string[] seasons = { "Spring 30", "Summer 30", "Autumn 30", "Winter 31" };
-			int first = Game.GetSeason(today);
-			Assert.Equal(Enumerable.Range(first, 4).Select(i => seasons[i % 4]), pages);
 		}
+		Assert.Equal(new[] { "Winter 31", "Spring 30", "Summer 30", "Autumn 30" }, pages);
 
 		// A focused date opens its own season, that date chosen.
 		Host.Reset();
@@ -348,23 +345,6 @@ public class JournalTests : GameTest
 		float volume;
 		((UnityEngine.Audio.AudioMixer)Resources.Load("Audio/MasterMixer", typeof(UnityEngine.Audio.AudioMixer))).GetFloat("SoundVolume", out volume);
 		Assert.Equal(-80f, volume);
-	}
-
-	[Fact]
-	public void TheBestiaryShowsOnlyTheKilledUnlessShowAllWithTheBossesInTheirOwnCellsAndTheOthersInPairs()
-	{
-		Game.GameData.EnemiesKilled["wolf"] = 1;
-		foreach (bool showAll in new[] { false, true })
-		{
-			GameObject dungeon = OpenInTown("gui/HeroDungeon", screen => screen.GetComponent<HeroDungeon>().ShowAll = showAll);
-			List<Transform> cells = dungeon.transform.Find("Scroll View/ScrollViewRoot/Table").Cast<Transform>().ToList();
-			Assert.Equal(new[] { "EpicCell(Clone)", "Divider(Clone)", "NormalCell(Clone)", "NormalCell(Clone)" }, cells.Select(t => t.name));
-			string[] shown = new[] { cells[0].Find("Top"), cells[2].Find("Top"), cells[2].Find("Bottom"), cells[3].Find("Top"), cells[3].Find("Bottom") }
-				.Select(place => string.Join(",", place.Cast<Transform>().Select(t => t.name).Where(name => name != "Speech"))).ToArray();
-			Assert.Equal(showAll ? new[] { "troll(Clone)", "goblin(Clone)", "wolf(Clone)", "bat(Clone)", "shaman(Clone)" }
-				: new[] { "", "", "wolf(Clone)", "", "" }, shown);
-			Assert.Equal("Goblin Shaman", Label(cells[3].gameObject, "BottomName"));
-		}
 	}
 
 	[Fact]

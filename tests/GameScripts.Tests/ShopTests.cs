@@ -24,7 +24,7 @@ public class ShopTests : GameTest
 	{
 		using (PlaySession play = new PlaySession())
 		{
-			string screen = play.Run(Welcome + "click Market;click item(Clone)#1;show;click item(Clone)#1;click item(Clone)#1;"
+			string screen = play.Run(Welcome + "click Market;click item(Clone)#1;show;click item(Clone)#1;drag item(Clone)#1 InventoryTile(Clone)#7;"
 				+ "click item(Clone)#2;click item(Clone)#2;show;click confirm;show;click Accept;click Market;show;"
 				+ "drag \"New Game Object#1/InventoryLabel\" goodList;show;click confirm;show;click Cancel;"
 				+ "click item(Clone);click item(Clone);click item(Clone);click item(Clone);click item(Clone);click item(Clone);show", "Location");
@@ -71,6 +71,14 @@ public class ShopTests : GameTest
 			Assert.Contains("EquipmentShop(Clone)/Gold \"Gold 50  Wagon 96/120\"", screen);
 			NoErrors(screen);
 		}
+		// A pack of fire bombs with one charge of three left sells for a third.
+		Play("Location", "click OK");
+		Player.AddGood("firebomb", true);
+		Game.GameData.Goods["firebomb"][0].NumberOfCharges = 1;
+		Do("click Equipment");
+		Do("click OK");
+		Do("drag \"New Game Object/InventoryLabel\" goodList");
+		Assert.Equal("+" + Mathf.RoundToInt(Game.CurrentLocationInfo.GoodInfos["firebomb"].SellPrice / 3f), Text("total"));
 	}
 
 	[Fact]

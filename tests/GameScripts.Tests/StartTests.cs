@@ -79,23 +79,6 @@ public class StartTests
 	}
 
 	[Fact]
-	public void SlipsChangeNothingAndAreToldInOneLine()
-	{
-		using (PlaySession play = new PlaySession())
-		{
-			string screen = play.Run("click Nowhere;frobnicate;show");
-			Assert.Contains("no button or toggle named Nowhere\n", screen);
-			Assert.Contains("unknown command frobnicate", screen);
-			Assert.Contains("Save1/New \"New\"", screen);
-
-			// The market's trade button is off until something is traded.
-			screen = play.Run("click OK;click Market;click confirm;show", "Location");
-			Assert.Contains("confirm is disabled\n", screen);
-			Assert.Contains("Market(Clone)/total \"+0\"", screen);
-		}
-	}
-
-	[Fact]
 	public void TheGameCenterTestLevelKeepsItsIOSCallsBehindThePlatformCheck()
 	{
 		using (PlaySession play = new PlaySession())

@@ -83,9 +83,9 @@ public class WorldTests : GameTest
 			Assert.Contains("battlereport(Clone)/HealthLost/star2(Clone) <star>", road);
 			Assert.DoesNotContain("EnemiesKilled/star", road);
 
-			// Halfway over the sea the wagon is a ship with no health bar, and the map shows nothing.
+			// Halfway over the sea the wagon is a ship with no health bar, and the map shows nothing but Pause.
 			const string toSaltmere = "click Save1;click MoveToLocationButton(Clone)#2;click OK;";
-			Assert.Equal(string.Empty, play.Run(toSaltmere + "wait 1.4;show"));
+			Assert.Equal("WorldUI(Clone)/Pause \"Pause\" [button]\n", play.Run(toSaltmere + "wait 1.4;show"));
 			string sea = play.Run(toSaltmere + "wait 5;show;click OK;click EnterLocationButton(Clone);show");
 			Assert.Contains("battlereport(Clone)/TownTo \"Saltmere\"", sea);
 			Assert.Contains("LocationUI(Clone)", sea);
