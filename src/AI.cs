@@ -151,7 +151,7 @@ public class AIWait : AIAction
 		}
 		else
 		{
-			waitCounter_ = TDMath.TimeToTick(TimeToWait);
+			waitCounter_ = Mathf.Max(1, TDMath.TimeToTick(TimeToWait));
 			if (WaitVisual.Length > 0)
 			{
 				effect_ = Utilities.CreateFromPrefab("Explosions/" + WaitVisual, owner_.Position);

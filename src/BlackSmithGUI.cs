@@ -52,7 +52,7 @@ public class BlacksmithGUI : GUIManagerComponent {
 
 		float speed = data["Speed"].AsFloat;
 		uiManager_["DisplaySpeed"].SetText((Mathf.RoundToInt(speed * 5000f) - 150).ToString());
-		int price = data["Price"].AsInt;
+		int price = (int)(Game.CurrentLocationInfo.GetLocationModifier().WagonCostModifier * data["Price"].AsInt);
 
         price -= Player.ScrapPrice();
 
@@ -122,7 +122,7 @@ public class BlacksmithGUI : GUIManagerComponent {
             GUIManager guiDialog = new GUIManager(dialog);
             JSONClass purchase = Game.Vehicles[newWagonName_].AsObject;
             int scrapValue = Player.ScrapPrice();
-            int purchaseAmount = -purchase["Price"].GetInt(0);
+            int purchaseAmount = -(int)(Game.CurrentLocationInfo.GetLocationModifier().WagonCostModifier * purchase["Price"].GetInt(0));
             int totalAmount = scrapValue + purchaseAmount;
 
             guiDialog["Scrap"].SetJSONDataSource(Player.VehicleData);

@@ -143,7 +143,7 @@ public class CameraScript : MonoBehaviour
 		if (ShakeDuration > 0)
 		{
 			ShakeDuration--;
-			transform.position = Shake_OriginalPosition + Random.insideUnitSphere * ShakeIntensity;
+			transform.position = Shake_OriginalPosition + (ShakeDuration > 0 ? Random.insideUnitSphere * ShakeIntensity : Vector3.zero);
 		}
 		
 		CurrentZoomStatus = ZoomStatus.None;
@@ -444,16 +444,16 @@ public class CameraScript : MonoBehaviour
             return position;
             
 		Vector3 ret = position;
+        if (Mathf.Abs(ret.z) > Mathf.Abs(MaxHeight))
+            ret.z = -MaxHeight;
+        if (Mathf.Abs(ret.z) < Mathf.Abs(MinHeight))
+            ret.z = -MinHeight;
 		float distanceToEdges_LR = -ret.z * tanFOV_.x;
 		float distanceToEdges_UD = -ret.z * tanFOV_.y;
 		
 		ret.x = Mathf.Clamp(ret.x, cameraLimits_.x + Mathf.Min(-cameraLimits_.x, distanceToEdges_LR),
 				cameraLimits_.y - Mathf.Min(cameraLimits_.y, distanceToEdges_LR));
 		ret.y = Mathf.Clamp(ret.y, cameraLimits_.z + distanceToEdges_UD, cameraLimits_.w - distanceToEdges_UD);
-        if (Mathf.Abs(ret.z) > Mathf.Abs(MaxHeight))
-            ret.z = -MaxHeight;
-        if (Mathf.Abs(ret.z) < Mathf.Abs(MinHeight))
-            ret.z = -MinHeight;
             
 		return ret;
 	}

@@ -269,7 +269,11 @@ public class Enemy : Unit
 		{
 			var sprite = Character.GetComponent<SpriteRenderer> ();
 			if (sprite != null) 
-				sprite.color = defaultSpriteColor_ * colormask;
+			{
+				Color tint = defaultSpriteColor_ * colormask;
+				tint.a = sprite.color.a;        // the alpha is the spawn fade's
+				sprite.color = tint;
+			}
 		}
 
 
@@ -537,6 +541,7 @@ public class Enemy : Unit
             ++index;
         }
 
+        fleeDir_=-1;
         if (nearestToGoalDist_i < nearest_i)        // if the goal is in the opposite end of the nearest to me point -> go backwards
         {
             fleeDir_=1;     // step the path backwards

@@ -229,7 +229,7 @@ public class Equipment
 
     public bool CanAttack()
     {
-        return owner_.StatusEffects.CanAttack && Reload == 0 && Refire == 0;
+        return owner_.StatusEffects.CanAttack && Reload == 0 && Refire == 0 && !IsCharging();
     }
 
     void PostActivate()

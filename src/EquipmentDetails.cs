@@ -59,7 +59,7 @@ public class EquipmentDetails : GameScreen {
 
 		string type = "Fast";
 
-		if (totalTime > 1) {
+		if (totalTime > 2) {
 			type = "Very Slow";
 		}
 		else if (totalTime > 1) {

@@ -10,12 +10,7 @@ public class GameEventTrigger : MonoBehaviour
     public string ShowScreen = String.Empty;
     bool showScreen_ = false;
 
-    // Use this for initialization
-    void Start()
-    {
-        TriggerEvent();
-    }
-
+    // Unity calls this on the first activation too, so it runs once there.
     void OnEnable()
     {
         TriggerEvent();

@@ -166,7 +166,7 @@ public static class GameObjectExtensions
     }
     public static float GetSpriteHeight(this GameObject gameObject)
     {
-        return gameObject.transform.localScale.y / gameObject.GetComponent<SpriteRenderer>().sprite.bounds.size.y;
+        return gameObject.transform.localScale.y * gameObject.GetComponent<SpriteRenderer>().sprite.bounds.size.y;
     }
 
     /// <summary>

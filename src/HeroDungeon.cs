@@ -117,6 +117,6 @@ public class HeroDungeon : GUIManagerComponent
 
         var sb = uiManager_.CreateFromTemplate(uiManager_["ScrollViewRoot"], "SpeechBubble").SetText(data[TDMath.Random(data.Count)].Value);
         sb.transform.position = go.transform.position;
-        StartCoroutine(ShowSpeech(go, data, additionalDelay + delay, additionalDelay));
+        StartCoroutine(ShowSpeech(go, data, additionalDelay, additionalDelay));
     }
 }

@@ -303,7 +303,7 @@ public class InventoryItem : MonoBehaviour {
 	#region IEnumerators
 	public IEnumerator SlideBackToLastValidGridPosition(Vector2 LastValidGridPosition) 
 	{
-		Vector3 desiredworldposition = ParentContainer.ToWorldPosition(LastValidGridPosition + (GridSize * 0.5f));
+		Vector3 desiredworldposition = ParentContainer.ToWorldPosition(LastValidGridPosition);
 	
 		for (int i=0; i < 20; i++) {
 			gameObject.transform.position += (desiredworldposition - gameObject.transform.position) * 0.1f;

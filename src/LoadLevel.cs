@@ -48,6 +48,7 @@ public class LoadLevel : MonoBehaviour
             if (LevelIsAdditive)
             {
                 Application.LoadLevelAdditive(LevelName);
+                EventDelegate.Execute(OnFinishLoading);
             }
             else
             {

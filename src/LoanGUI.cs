@@ -40,7 +40,7 @@ public class LoanGUI : GameScreen
 		int highestTierIndex = ScriptSystem.ToInt(ScriptSystem.RunScript("GetLoanTier()"));
 		highestTierIndex = Mathf.Min(highestTierIndex, loanTiers.Count);
 		
-		int minTier = Mathf.Clamp(highestTierIndex, 0, loanTiers.Count - 4);
+		int minTier = Mathf.Clamp(highestTierIndex - 3, 0, loanTiers.Count - 4);
 
 		for (int i = 0; i < 4; i++)
 		{

@@ -60,7 +60,7 @@ public class LocationDetails : GameScreen
 				JSONNode good = Game.Cargo[goodType];
 
 				GameObject newItem = uiManager_.CreateFromTemplate(demandTable, "goodItem");
-				newItem.FindChild("Sprite").SetNGUISprite(goodType, true);
+				newItem.FindChild("Sprite").SetNGUISprite(good["Image"].GetString(goodType), true);
 				newItem.SetText(good["Name"].GetString(goodType));
 				float trueSellModifier = info.GoodInfos[goodType].CalculatedSellModifier;
 				if(trueSellModifier >= Game.GoodInHighDemandFactor)

@@ -265,7 +265,7 @@ public class LocationInfo
                 goodInfo.CalculatedSellModifier = 0.75f * locationModifier.EquipmentPriceModifier;
                 goodInfo.SellPrice = Mathf.RoundToInt(num5 * goodInfo.CalculatedSellModifier);
                 goodInfo.CalculatedBuyModifier = 1f * locationModifier.EquipmentPriceModifier;
-                goodInfo.BuyPrice = Mathf.RoundToInt(num5);
+                goodInfo.BuyPrice = Mathf.RoundToInt(num5 * goodInfo.CalculatedBuyModifier);
             }
             else if (goodInfo.CanBeSoldByShop)
             {

@@ -20,7 +20,7 @@ public class ConnectionInfo
             }
             else
             {
-                return To.GetFirstConnectedTown();
+                return To.GetFirstConnectedTown(Game.TradeRoutes.GetComponentsInChildren<LocationWaypoint>(true).FirstOrDefault(wp => wp.Connections.Contains(this)));
             }
         }
     }
@@ -243,7 +243,11 @@ public class LocationWaypoint : MonoBehaviour
                     {
                         return connectionInfo.To;
                     }
-                    return connectionInfo.To.GetFirstConnectedTown(this);
+                    LocationWaypoint town = connectionInfo.To.GetFirstConnectedTown(this);
+                    if (town != null)
+                    {
+                        return town;
+                    }
                 }
             }
         }

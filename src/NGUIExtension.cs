@@ -20,7 +20,7 @@ public static class NGUIExtension
                 }
                 else
                 {
-                    child.SetText(prop.GetValue(obj, null).ToString());
+                    child.SetText(Convert.ToString(prop.GetValue(obj, null)));
                 }
             }
         }
@@ -36,7 +36,7 @@ public static class NGUIExtension
                 }
                 else
                 {
-                    child.SetText(field.GetValue(obj).ToString());
+                    child.SetText(Convert.ToString(field.GetValue(obj)));
                 }
             }
         }

@@ -343,9 +343,9 @@ public class ProjectileScript : MonoBehaviour
                 previouslyHitUnits_ = currentlyHit;
             }
 
-            // Reaching the travel distance triggers an expiry detonation at the current trigger
-            // point.
-            if (DistanceTravelled >= DistanceToCover)
+            // Reaching the travel distance without a hit triggers an expiry detonation at the
+            // current trigger point.
+            if (!isDead_ && DistanceTravelled >= DistanceToCover)
             {
                 Detonate(triggerpos, null);
                 return;
@@ -451,7 +451,10 @@ public class ProjectileScript : MonoBehaviour
         // sprites keep their own rotation.
         if (OrientedSprite != 2)
         {
-            ProjectileSprite.rotation = Quaternion.AngleAxis(Mathf.Atan2(Increment.y, Increment.x) * Mathf.Rad2Deg, Vector3.forward);
+            if (ProjectileSprite != null)
+            {
+                ProjectileSprite.rotation = Quaternion.AngleAxis(Mathf.Atan2(Increment.y, Increment.x) * Mathf.Rad2Deg, Vector3.forward);
+            }
             if (ProjectileShadow != null)
             {
                 ProjectileShadow.rotation = Quaternion.AngleAxis(Mathf.Atan2(Increment.y, Increment.x) * Mathf.Rad2Deg, Vector3.forward);

@@ -329,6 +329,7 @@ public static class ScriptSystem
                     parms += parm;
                 }
             }
+            Debug.LogError(error + functionName + "(" + parms + ")");
         }
 
         return string.Empty;
@@ -1479,7 +1480,7 @@ public static class ScriptSystem
 
     public static bool FinishTransaction = false;
     [ScriptVarAttribute("return true if player just finish a transaction, would reset back to false after calling this function")]
-    public static string finish_transaction(List<string> parameters)
+    public static string finish_transaction()
     {
         string result = FinishTransaction.ToString();
         FinishTransaction = false;
@@ -1725,6 +1726,7 @@ public static class ScriptSystem
                 if (pair.Value["Tags"].ContainsValue(tag))
                 {
                     valid.Add(pair.Key);
+                    break;
                 }
             }
         }
@@ -2083,7 +2085,7 @@ public static class ScriptSystem
         if (info != null)
         {
             Game.CurrentLocation = info.ID;
-            Game.GameData.KnownTowns.Add(value);
+            Game.GameData.KnownTowns.Add(info.ID);
         }
     }
 
@@ -2327,6 +2329,10 @@ public static class ScriptSystem
         if (unknown.Count > 0)
         {
             return unknown[TDMath.Random(unknown.Count)].GetLocationInfo().Name;
+        }
+        if (known.Count > 0)
+        {
+            return known[TDMath.Random(known.Count)].GetLocationInfo().Name;
         }
 
         return ScriptSystem.NULL;

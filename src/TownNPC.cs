@@ -230,6 +230,7 @@ public class TownNPC : MonoBehaviour
             newPos += (waypoint.ConnectedTo[TDMath.Random(waypoint.ConnectedTo.Count)].transform.position - newPos) * UnityEngine.Random.Range(0f, 0.1f);
         }
         transform.position = newPos;
+        Position = newPos;
         CurrentWaypoint = waypoint;
         this.ChooseNextDestination();
     }

@@ -204,7 +204,7 @@ public class Wagon : Unit {
 
     string animationName = null;
     foreach (var kv in StatusEffects.CurrentEffects) {
-      if (animationName != null && kv.Blueprint.AnimationName != null)
+      if (animationName == null && kv.Blueprint.AnimationName != null)
         animationName = kv.Blueprint.AnimationName;
       // Effect colors multiply, so several tints combine and white leaves the sprite unchanged.
       color = color * kv.Blueprint.SpriteColor;

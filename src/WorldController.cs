@@ -1195,7 +1195,7 @@ public class WorldController : GameScreen {
 
 				GameObject defeat = ScreenManager.Current.ShowCustomOKDialog("gui/Defeated", delegate {
 					if (Game.GameData.LastLocation == "main1" || Game.GameData.LastLocation == string.Empty) {
-						Game.CurrentLocation = Game.GameData.LastLocation;
+						Game.CurrentLocation = "main1";
 						ScriptSystem.RunScript(defeatedData["Effects"]);
 						Game.ArriveAtLocation();
 						ScreenManager.LoadLevel("World");

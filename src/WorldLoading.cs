@@ -25,6 +25,7 @@ public class WorldLoading : MonoBehaviour
 					gl.CallStatic("glGetIntegerv", GL_MAX_TEXTURE_SIZE, buffer);
 					
 					value = buffer.Call<int>("get", 0);
+					buffer.Dispose();
 				}
 				
 				// This is a decent indicator of a weakly powered Android device.

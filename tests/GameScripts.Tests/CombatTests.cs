@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
+using SimpleJSON;
 using UnityEngine;
 using Xunit;
 
@@ -289,6 +290,32 @@ public class CombatTests : GameTest
 		Assert.Empty(Unit.FindEnemies(new Vector3(11, 0, 0), 5, Wagon.Instance));
 		Assert.True(health < 200);
 		Assert.Equal(health, Game.GameData.Bosses["troll"].CurrentHealth);
+
+		// A goblin that fled up the road once, and flees again from the far end, runs down it and off.
+		Vector3 wagon = Wagon.Instance.transform.position;
+		goblin = Enemy.Spawn("goblin", wagon + new Vector3(20, 0, 0));
+		Command("wait 0.1");
+		Enemy.FleePath = new List<Vector3> { wagon, wagon + new Vector3(10, 0, 0), wagon + new Vector3(20, 0, 0) };
+		goblin.Position = wagon + new Vector3(20, 0, 0);
+		goblin.BeginFlee();
+		Enemy.FleePath = new List<Vector3> { wagon - new Vector3(20, 0, 0), wagon - new Vector3(10, 0, 0), wagon };
+		goblin.Position = wagon - new Vector3(20, 0, 0);
+		goblin.BeginFlee();
+		goblin.UpdateFleeing();
+		Assert.Equal(Enemy.FleePath[0], goblin.Destination);
+	}
+
+	[Fact]
+	public void AnEnemyWhoseArtStartsClearFadesIn()
+	{
+		Play("World", "click OK");
+		Enemy goblin = Enemy.Spawn("goblin", new Vector3(3, 0, 0));
+		SpriteRenderer sprite = goblin.transform.FindChild("Character").GetComponent<SpriteRenderer>();
+		sprite.color = new Color(1, 1, 1, 0);
+		Command("wait 0.1");
+		Assert.InRange(sprite.color.a, 0.1f, 0.5f);
+		Command("wait 1");
+		Assert.True(sprite.color.a >= 1);
 	}
 
 	[Fact]
@@ -330,6 +357,43 @@ public class CombatTests : GameTest
 		Assert.Empty(Game.GameData.Goods["firebomb"]);
 		Assert.DoesNotContain("firebomb", printed);
 		Assert.Contains("AbilityButton(Clone)/Sprite <crossbow>", printed);
+	}
+
+	[Fact]
+	public void AWeaponHeldDownChargesOnceThenStrikesAndItsChargeVanishes()
+	{
+		Game.GameData.CurrentDay = 0;
+		Game.Cargo["crossbow"]["ActivationMode"] = "HoldToFire";
+		Game.Cargo["crossbow"]["ChargeTime"] = "0.5";
+		Game.Cargo["crossbow"]["ChargeupVisual"] = "Charge";
+		Player.AddGood("crossbow", true);
+		Play("World", "click OK");
+		Equipment crossbow = Player.EquippedItems.Single(e => e.EquipmentName == "crossbow");
+		Vector3 ahead = Wagon.Instance.transform.position + new Vector3(3, 0, 0);
+
+		for (int i = 0; i < TDMath.TimeToTick(0.5f); i++)
+		{
+			crossbow.OnHoldToFire(ahead);
+			Assert.True(crossbow.IsCharging());
+			crossbow.FixedUpdate();
+		}
+		Assert.False(crossbow.IsCharging());
+		Assert.True(crossbow.TimeToReadyAttack() > 0);
+		Command("wait 0.1");
+		Assert.Null(GameObject.Find("Charge(Clone)"));
+	}
+
+	[Fact]
+	public void AProjectileThatStrikesAsItsFlightEndsGoesOffOnce()
+	{
+		Play("World", "click OK");
+		Enemy goblin = Enemy.Spawn("goblin", Wagon.Instance.transform.position + new Vector3(3, 0, 0));
+		Command("wait 0.1");
+		JSONNode bolt = JSON.Parse("{\"Damage\": 0, \"Speed\": 0.5, \"TriggerRadius\": 0.5, \"TriggerMode\": \"HitTargetAndExpire\", \"PersistDuration\": 0, "
+			+ "\"OnTriggerEffects\": [{\"Type\": \"AttackArea\", \"Damage\": 5, \"Radius\": 1}]}");
+		ProjectileScript.Spawn("Bolt", bolt, goblin.GetCenter(), goblin.GetCenter() + new Vector3(0.05f, 0, 0), Wagon.Instance);
+		Command("wait 0.1");
+		Assert.Equal(15, goblin.Health);
 	}
 
 	static void Tick(Equipment equipment, int ticks)

@@ -71,12 +71,18 @@ public class ShopTests : GameTest
 			Assert.Contains("EquipmentShop(Clone)/Gold \"Gold 50  Wagon 96/120\"", screen);
 			NoErrors(screen);
 		}
-		// A pack of fire bombs with one charge of three left sells for a third.
+		// A pack of fire bombs with one charge of three left sells for a third; where the town sells equipment at
+		// four fifths, a crossbow costs 240.
 		Play("Location", "click OK");
 		Player.AddGood("firebomb", true);
 		Game.GameData.Goods["firebomb"][0].NumberOfCharges = 1;
+		Game.Perks["TestPerk"] = JSON.Parse("{\"LocationModifier\": {\"EquipmentPriceModifier\": 0.8}}");
+		Game.CurrentLocationInfo.Perks.Add("TestPerk");
+		Game.CurrentLocationInfo.IsPerkModifierCurrent = false;
 		Do("click Equipment");
 		Do("click OK");
+		Do("click item(Clone)#1");
+		Assert.Equal("240", Text("goodInfo/buyPrice"));
 		Do("drag \"New Game Object/InventoryLabel\" goodList");
 		Assert.Equal("+" + Mathf.RoundToInt(Game.CurrentLocationInfo.GoodInfos["firebomb"].SellPrice / 3f), Text("total"));
 	}
@@ -242,6 +248,23 @@ public class ShopTests : GameTest
 		Do("click buyVehicleButton(Clone)#1");
 		Do("click buyVehicleButton(Clone)#2");
 		Assert.True(GameObject.Find("Buy").GetComponent<UIButton>().isEnabled);
+
+		// Where the town halves wagon prices, the caravan costs 2000 less the scrap, as shown and as paid.
+		Game.Perks["TestPerk"] = JSON.Parse("{\"LocationModifier\": {\"WagonCostModifier\": 0.5}}");
+		Game.CurrentLocationInfo.Perks.Add("TestPerk");
+		Game.CurrentLocationInfo.IsPerkModifierCurrent = false;
+		Game.GameData.Gold = 1600;
+		Do("click buyVehicleButton(Clone)#1");
+		Do("click buyVehicleButton(Clone)#2");
+		Assert.True(GameObject.Find("Buy").GetComponent<UIButton>().isEnabled);
+		Assert.Equal("-1,500", Text("total"));
+		Do("click Buy");
+		Assert.Equal("-2,000", Text("ConfirmWagonPurchase(Clone)/PurchasePrice"));
+		Assert.Equal("-1,500", Text("ConfirmWagonPurchase(Clone)/TotalCost"));
+		Do("click OK");
+		Do("click OK");
+		Do("click confirm");
+		Assert.Equal(100, Game.GameData.Gold);
 	}
 
 	[Fact]
@@ -270,7 +293,7 @@ public class ShopTests : GameTest
 	}
 
 	[Fact]
-	public void TheLoansOfferedStartAtTheEarnedTierStopAtTheLastAndLendTheOneChosen()
+	public void TheLoansOfferedEndAtTheEarnedTierStopAtTheLastAndLendTheOneChosen()
 	{
 		Play("Location", "click OK");
 		Game.GameData.GuildQuestsCompleted = 10;
