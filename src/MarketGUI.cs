@@ -36,8 +36,7 @@ public class MarketGUI : GUIManagerComponent
 		uiManager_["confirm"].OnClick(() => {
 			if (this.IsTrading())
 			{
-				GameObject gameObject = ScreenManager.Current.PushScreen("GUI/ConfirmTrade", null);
-				gameObject.GetComponent<ConfirmTrade>().Owner = this;
+				ScreenManager.Current.PushScreen("GUI/ConfirmTrade", null).GetComponent<ConfirmTrade>().Owner = this;
 			}
 			else
 			{
@@ -48,16 +47,15 @@ public class MarketGUI : GUIManagerComponent
 			}
 		});
 		uiManager_["confirm"].GetComponent<UIButton>().isEnabled = false;
-		GameObject gameObject2 = uiManager_["inventory"];
-		InventoryContainer container = gameObject2.GetComponent<InventoryContainer>();
+		InventoryContainer container = uiManager_["inventory"].GetComponent<InventoryContainer>();
 		EventDelegate.Add(container.OnArrangementChanged, delegate
 		{
-			bool flag = container.IsValid();
-			if (!flag)
+			bool isValid = container.IsValid();
+			if (!isValid)
 			{
 				uiManager_["InvalidInventory"].GUIMoveIn();
 			}
-			bool isEnabled = this.GetTotalCost() + Game.GameData.Gold >= 0 && flag;
+			bool isEnabled = this.GetTotalCost() + Game.GameData.Gold >= 0 && isValid;
 			uiManager_["confirm"].GetComponent<UIButton>().isEnabled = isEnabled;
 		});
 		this.UpdateInventory();
@@ -69,21 +67,20 @@ public class MarketGUI : GUIManagerComponent
 	{
 		char[,] grid = InventoryGridHelper.GetGrid(Game.Cargo[goodName]["Grid"], RotationEnum.DEGREE_0);
 		Color tileColor = InventoryGridHelper.GetTileColor(goodName);
-		int num = grid.GetLength(0);
-		int num2 = grid.GetLength(1);
-		float num3 = (float)(num - 1) / 2f;
-		float num4 = (float)(num2 - 1) / 2f;
-		for (int j = 0; j < num2; j++)
+		int gridWidth = grid.GetLength(0);
+		int gridHeight = grid.GetLength(1);
+		float centerX = (gridWidth - 1) / 2f;
+		float centerY = (gridHeight - 1) / 2f;
+		for (int j = 0; j < gridHeight; j++)
 		{
-			for (int k = 0; k < num; k++)
+			for (int k = 0; k < gridWidth; k++)
 			{
 				if (grid[k, j] != 'n')
 				{
-					GameObject gameObject = uiManager_.CreateFromTemplate(gridObject, "tile");
-					UISprite component = gameObject.GetComponent<UISprite>();
-					Vector2 localSize = component.localSize;
-					gameObject.SetNGUISpriteColor(tileColor);
-					gameObject.transform.localPosition = new Vector3(((float)k - num3) * localSize.x, ((float)j - num4) * localSize.y, 0f);
+					GameObject tile = uiManager_.CreateFromTemplate(gridObject, "tile");
+					Vector2 localSize = tile.GetComponent<UISprite>().localSize;
+					tile.SetNGUISpriteColor(tileColor);
+					tile.transform.localPosition = new Vector3((k - centerX) * localSize.x, (j - centerY) * localSize.y, 0f);
 				}
 			}
 		}
@@ -94,38 +91,38 @@ public class MarketGUI : GUIManagerComponent
 		LocationInfo currentLocationInfo = Game.CurrentLocationInfo;
 		GoodInfo goodInfo = currentLocationInfo.GoodInfos[goodName];
 		int buyPrice = goodInfo.BuyPrice;
-		int num = goodInfo.GetSellPrice(good);
-		int num2 = -1;
-		List<Good> list = Game.GameData.Goods[goodName];
-		if (list.Count > 0)
+		int sellPrice = goodInfo.GetSellPrice(good);
+		int unitPrice = -1;
+		List<Good> ownedGoods = Game.GameData.Goods[goodName];
+		if (ownedGoods.Count > 0)
 		{
-			num2 = list[0].PurchasePrice;
+			unitPrice = ownedGoods[0].PurchasePrice;
 		}
 		uiManager_["goodInfo"].SetNGUIAlpha(1f);
 		uiManager_["GoodImage"].SetNGUISprite(Game.Cargo[goodName]["Image"].GetString(goodName), false);
 		uiManager_["goodName"].SetText(Game.Cargo[goodName]["Name"].GetString(goodName));
 		uiManager_["goodDescription"].SetText(Game.Cargo[goodName]["Description"].Value);
 		uiManager_["buyPrice"].SetText((buyPrice > 0) ? buyPrice.ToString() : "-");
-		uiManager_["sellPrice"].SetText((num >= 0) ? num.ToString() : "-");
-		uiManager_["unitPrice"].SetText((num2 >= 0) ? num2.ToString() : "-");
+		uiManager_["sellPrice"].SetText((sellPrice >= 0) ? sellPrice.ToString() : "-");
+		uiManager_["unitPrice"].SetText((unitPrice >= 0) ? unitPrice.ToString() : "-");
 		uiManager_["Details"].SetActive(false);
-		bool flag = goodInfo.IsEquipment && Game.Cargo[goodName].Contains("MaxCharges");
-		uiManager_["ChargesInfo"].SetActive(flag);
-		if (flag)
+		bool hasCharges = goodInfo.IsEquipment && Game.Cargo[goodName].Contains("MaxCharges");
+		uiManager_["ChargesInfo"].SetActive(hasCharges);
+		if (hasCharges)
 		{
-			int num3 = (good == null) ? Game.Cargo[goodName]["MaxCharges"].GetInt(0) : good.NumberOfCharges;
-			uiManager_["ChargesCount"].SetText(num3.ToString());
+			int charges = (good == null) ? Game.Cargo[goodName]["MaxCharges"].GetInt(0) : good.NumberOfCharges;
+			uiManager_["ChargesCount"].SetText(charges.ToString());
 		}
 	}
 
 	string GetTileName(char[,] grid, int x, int y)
 	{
-		int num = grid.GetLength(0);
-		int num2 = grid.GetLength(1);
+		int gridWidth = grid.GetLength(0);
+		int gridHeight = grid.GetLength(1);
 		string text = string.Empty;
 		text += ((x == 0 || grid[x - 1, y] == 'n') ? "x" : "o");
-		text += ((y == num2 - 1 || grid[x, y + 1] == 'n') ? "x" : "o");
-		text += ((x == num - 1 || grid[x + 1, y] == 'n') ? "x" : "o");
+		text += ((y == gridHeight - 1 || grid[x, y + 1] == 'n') ? "x" : "o");
+		text += ((x == gridWidth - 1 || grid[x + 1, y] == 'n') ? "x" : "o");
 		return text + ((y == 0 || grid[x, y - 1] == 'n') ? "x" : "o");
 	}
 
@@ -146,8 +143,7 @@ public class MarketGUI : GUIManagerComponent
 	// create items using inventory container
 	public void UpdateInventory()
 	{
-		GameObject gameObject = uiManager_["inventory"];
-		InventoryContainer inventoryContainer = gameObject.GetComponent<InventoryContainer>();
+		InventoryContainer inventoryContainer = uiManager_["inventory"].GetComponent<InventoryContainer>();
 		inventoryContainer.Init(Player.VehicleData);
 		GoodsBuying.Clear();
 		GoodsSelling.Clear();
@@ -212,37 +208,36 @@ public class MarketGUI : GUIManagerComponent
 
 	public void UpdateGoodList()
 	{
-		GameObject gameObject = uiManager_["inventory"];
-		InventoryContainer container = gameObject.GetComponent<InventoryContainer>();
-		GameObject tempObject = uiManager_["goodList"];
-		tempObject.Clear();
+		InventoryContainer container = uiManager_["inventory"].GetComponent<InventoryContainer>();
+		GameObject goodList = uiManager_["goodList"];
+		goodList.Clear();
 
 		LocationInfo currentLocationInfo = Game.CurrentLocationInfo;
 		foreach (KeyValuePair<string, GoodInfo> current in currentLocationInfo.GoodInfos)
 		{
 			string goodName = current.Key;
-			int num = 0;
+			int soldCount = 0;
 			if (GoodsSelling.ContainsKey(goodName))
 			{
-				num = GoodsSelling[goodName].Count;
+				soldCount = GoodsSelling[goodName].Count;
 			}
-			if (num > 0)
+			if (soldCount > 0)
 			{
 				int sellPrice = currentLocationInfo.GoodInfos[goodName].SellPrice;
-				GameObject gameObject2 = uiManager_.CreateFromTemplate(tempObject, "soldItem");
-				CreateGoodGrid(gameObject2.FindChild("shape"), goodName);
-				GameObject gameObject3 = gameObject2.FindChild("goodImage");
-				gameObject3.SetActive(true);
-				gameObject3.SetNGUISprite(Game.Cargo[goodName]["Image"].GetString(goodName), false);
-				gameObject2.FindChild("quantity").SetText("x" + num);
-				gameObject2.FindChild("goodPrice").SetText(sellPrice.ToString());
-				gameObject2.OnDrag(delegate
+				GameObject soldItem = uiManager_.CreateFromTemplate(goodList, "soldItem");
+				CreateGoodGrid(soldItem.FindChild("shape"), goodName);
+				GameObject goodImage = soldItem.FindChild("goodImage");
+				goodImage.SetActive(true);
+				goodImage.SetNGUISprite(Game.Cargo[goodName]["Image"].GetString(goodName), false);
+				soldItem.FindChild("quantity").SetText("x" + soldCount);
+				soldItem.FindChild("goodPrice").SetText(sellPrice.ToString());
+				soldItem.OnDrag(delegate
 				{
-					InventoryItem inventoryItem2 = RepurchaseSoldGood(container, goodName);
-					inventoryItem2.CenterToWorldPosition(Input.mousePosition);
-					container.SetSelected(inventoryItem2);
+					InventoryItem inventoryItem = RepurchaseSoldGood(container, goodName);
+					inventoryItem.CenterToWorldPosition(Input.mousePosition);
+					container.SetSelected(inventoryItem);
 				});
-				gameObject2.OnClick(delegate
+				soldItem.OnClick(delegate
 				{
 					if (currentSelection == goodName)
 					{
@@ -259,18 +254,18 @@ public class MarketGUI : GUIManagerComponent
 		
 		foreach (KeyValuePair<string, GoodInfo> current in currentLocationInfo.GoodInfos)
 		{
-			bool flag = Selling == SellingEnum.Equipments;
-			if (current.Value.IsEquipment != flag)
+			bool sellingEquipments = Selling == SellingEnum.Equipments;
+			if (current.Value.IsEquipment != sellingEquipments)
 			{
 				continue;
 			}
 			string goodName = string.Copy(current.Key);
-			int num = 0;
+			int soldCount = 0;
 			if (GoodsSelling.ContainsKey(goodName))
 			{
-				num = GoodsSelling[goodName].Count;
+				soldCount = GoodsSelling[goodName].Count;
 			}
-			if (num != 0)
+			if (soldCount != 0)
 			{
 				continue;
 			}
@@ -279,30 +274,30 @@ public class MarketGUI : GUIManagerComponent
 				continue;
 			}
 			int buyPrice = currentLocationInfo.GoodInfos[goodName].BuyPrice;
-			int num2 = 0;
+			int boughtCount = 0;
 			if (GoodsBuying.ContainsKey(goodName))
 			{
-				num2 = GoodsBuying[goodName].Count;
+				boughtCount = GoodsBuying[goodName].Count;
 			}
-			int num3 = (int)(current.Value.Quantity - (float)num2);
-			if (num3 <= 0)
+			int available = (int)(current.Value.Quantity - boughtCount);
+			if (available <= 0)
 			{
 				continue;
 			}
-			GameObject gameObject5 = uiManager_.CreateFromTemplate(tempObject, "item");
-			CreateGoodGrid(gameObject5.FindChild("shape"), goodName);
-			GameObject gameObject6 = gameObject5.FindChild("goodImage");
-			gameObject6.SetActive(true);
-			gameObject6.SetNGUISprite(Game.Cargo[goodName]["Image"].GetString(goodName), false);
-			gameObject5.FindChild("quantity").SetText("x" + num3);
-			gameObject5.FindChild("goodPrice").SetText(buyPrice.ToString());
-			gameObject5.OnDrag(delegate
+			GameObject item = uiManager_.CreateFromTemplate(goodList, "item");
+			CreateGoodGrid(item.FindChild("shape"), goodName);
+			GameObject goodImage = item.FindChild("goodImage");
+			goodImage.SetActive(true);
+			goodImage.SetNGUISprite(Game.Cargo[goodName]["Image"].GetString(goodName), false);
+			item.FindChild("quantity").SetText("x" + available);
+			item.FindChild("goodPrice").SetText(buyPrice.ToString());
+			item.OnDrag(delegate
 			{
-				InventoryItem inventoryItem3 = BuyGood(container, goodName);
-				inventoryItem3.CenterToWorldPosition(Input.mousePosition);
-				container.SetSelected(inventoryItem3);
+				InventoryItem inventoryItem = BuyGood(container, goodName);
+				inventoryItem.CenterToWorldPosition(Input.mousePosition);
+				container.SetSelected(inventoryItem);
 			});
-			gameObject5.OnClick(delegate
+			item.OnClick(delegate
 			{
 				if (currentSelection == goodName)
 				{
@@ -315,26 +310,22 @@ public class MarketGUI : GUIManagerComponent
 				}
 			});
 		}
-		tempObject.RepositionNGUITable();
+		goodList.RepositionNGUITable();
 		UpdateCost();
 	}
 
 	public bool IsTrading()
 	{
-		using (Dictionary<string, List<Good>>.Enumerator enumerator = GoodsBuying.GetEnumerator())
+		foreach (KeyValuePair<string, List<Good>> bought in GoodsBuying)
 		{
-			while (enumerator.MoveNext())
+			if (bought.Value.Count > 0)
 			{
-				KeyValuePair<string, List<Good>> current = enumerator.Current;
-				if (current.Value.Count > 0)
-				{
-					return true;
-				}
+				return true;
 			}
 		}
-		foreach (KeyValuePair<string, List<Good>> current2 in GoodsSelling)
+		foreach (KeyValuePair<string, List<Good>> sold in GoodsSelling)
 		{
-			if (current2.Value.Count > 0)
+			if (sold.Value.Count > 0)
 			{
 				return true;
 			}
@@ -344,44 +335,36 @@ public class MarketGUI : GUIManagerComponent
 
 	public int GetTotalCost()
 	{
-		int num = 0;
+		int totalCost = 0;
 		LocationInfo currentLocationInfo = Game.CurrentLocationInfo;
-		using (Dictionary<string, List<Good>>.Enumerator enumerator = GoodsBuying.GetEnumerator())
+		foreach (KeyValuePair<string, List<Good>> bought in GoodsBuying)
 		{
-			while (enumerator.MoveNext())
+			int buyPrice = currentLocationInfo.GoodInfos[bought.Key].BuyPrice;
+			totalCost -= buyPrice * bought.Value.Count;
+		}
+		foreach (KeyValuePair<string, List<Good>> sold in GoodsSelling)
+		{
+			GoodInfo goodInfo = currentLocationInfo.GoodInfos[sold.Key];
+			foreach (Good good in sold.Value)
 			{
-				KeyValuePair<string, List<Good>> current = enumerator.Current;
-				int buyPrice = currentLocationInfo.GoodInfos[current.Key].BuyPrice;
-				num -= buyPrice * current.Value.Count;
+				totalCost += goodInfo.GetSellPrice(good);
 			}
 		}
-		foreach (KeyValuePair<string, List<Good>> current2 in GoodsSelling)
-		{
-			GoodInfo goodInfo = currentLocationInfo.GoodInfos[current2.Key];
-			foreach (Good current3 in current2.Value)
-			{
-				num += goodInfo.GetSellPrice(current3);
-			}
-		}
-		return num;
+		return totalCost;
 	}
 
 	public int GetTotalProfit()
 	{
-		int num = 0;
-		using (Dictionary<string, List<Good>>.Enumerator enumerator = GoodsSelling.GetEnumerator())
+		int totalProfit = 0;
+		foreach (KeyValuePair<string, List<Good>> sold in GoodsSelling)
 		{
-			while (enumerator.MoveNext())
+			GoodInfo goodInfo = Game.CurrentLocationInfo.GoodInfos[sold.Key];
+			foreach (Good good in sold.Value)
 			{
-				KeyValuePair<string, List<Good>> current = enumerator.Current;
-				GoodInfo goodInfo = Game.CurrentLocationInfo.GoodInfos[current.Key];
-				foreach (Good current2 in current.Value)
-				{
-					num += goodInfo.GetSellPrice(current2) - current2.PurchasePrice;
-				}
+				totalProfit += goodInfo.GetSellPrice(good) - good.PurchasePrice;
 			}
 		}
-		return num;
+		return totalProfit;
 	}
 
 	public void UpdateCost()
