@@ -21,51 +21,51 @@ public class QuestGUI : GUIManagerComponent
 	private void Start()
 	{
 		this.spriteCache_ = this.uiManager_.GetTemplate("objectivesIcon").GetComponent<UISprite>().atlas;
-		JSONClass jSONDataSource = base.gameObject.GetJSONDataSource();
-		if (jSONDataSource == null)
+		JSONClass questData = base.gameObject.GetJSONDataSource();
+		if (questData == null)
 		{
-			jSONDataSource = Game.Quests["MotherLove1"].AsObject;
-			base.gameObject.SetJSONDataSource(jSONDataSource);
+			questData = Game.Quests["MotherLove1"].AsObject;
+			base.gameObject.SetJSONDataSource(questData);
 		}
 		if (IsQuestFailed)
 		{
 		}
 		else
 		{
-			string text = jSONDataSource["_ID_"].Value;
-			Quest currentQuest = Player.GetCurrentQuest(text);
+			string questID = questData["_ID_"].Value;
+			Quest currentQuest = Player.GetCurrentQuest(questID);
 			if (currentQuest == null)
 			{
-				if (!Game.GameData.InitializedQuests.Contains(text))
+				if (!Game.GameData.InitializedQuests.Contains(questID))
 				{
-					ScriptSystem.RunScript(jSONDataSource["InitScript"]);
-					Game.GameData.InitializedQuests.Add(text);
+					ScriptSystem.RunScript(questData["InitScript"]);
+					Game.GameData.InitializedQuests.Add(questID);
 				}
 				this.uiManager_["CompleteQuest"].SetActive(false);
 				this.uiManager_["AcceptQuest"].SetActive(true);
 				this.uiManager_["AcceptQuest"].OnClick(delegate
 				{
-					if (jSONDataSource["GoodsGiven"].Count > 0)
+					if (questData["GoodsGiven"].Count > 0)
 					{
-						GameObject gameObject = ScreenManager.Current.PushScreen("gui/inventoryui", null);
-						gameObject.FindChild("GoodsLabel").SetText("Goods Given");
-						InventoryGUI component = gameObject.GetComponent<InventoryGUI>();
-						component.AddGoods(jSONDataSource["GoodsGiven"].AsArray, true);
-						component.OnConfirm = delegate
+						GameObject inventoryScreen = ScreenManager.Current.PushScreen("gui/inventoryui", null);
+						inventoryScreen.FindChild("GoodsLabel").SetText("Goods Given");
+						InventoryGUI inventoryGUI = inventoryScreen.GetComponent<InventoryGUI>();
+						inventoryGUI.AddGoods(questData["GoodsGiven"].AsArray, true);
+						inventoryGUI.OnConfirm = delegate
 						{
-							this.AcceptQuest(jSONDataSource);
+							this.AcceptQuest(questData);
 						};
 					}
-					else if (!jSONDataSource["Companion"].IsNull())
+					else if (!questData["Companion"].IsNull())
 					{
-						Game.ShowNewCompanionScreen(Game.NPC[ScriptSystem.ParseExpressionScript(jSONDataSource["Companion"])].AsObject, delegate
+						Game.ShowNewCompanionScreen(Game.NPC[ScriptSystem.ParseExpressionScript(questData["Companion"])].AsObject, delegate
 						{
-							this.AcceptQuest(jSONDataSource);
+							this.AcceptQuest(questData);
 						}, null);
 					}
 					else
 					{
-						this.AcceptQuest(jSONDataSource);
+						this.AcceptQuest(questData);
 					}
 				});
 			}
@@ -88,77 +88,75 @@ public class QuestGUI : GUIManagerComponent
 				}
 			});
 		}
-		bool flag = false;
-		GameObject gameObject2 = this.uiManager_["ObjectivesTable"];
-		gameObject2.Clear();
-		if (jSONDataSource["Objectives"].Count > 0)
+		bool hasObjectives = false;
+		GameObject objectivesTable = this.uiManager_["ObjectivesTable"];
+		objectivesTable.Clear();
+		if (questData["Objectives"].Count > 0)
 		{
-			foreach (SimpleJSON.JSONNode current in jSONDataSource["Objectives"].AsArray)
+			foreach (SimpleJSON.JSONNode objectiveLine in questData["Objectives"].AsArray)
 			{
-				GameObject gameObject3 = null;
-				foreach (SimpleJSON.JSONNode current2 in current.AsArray)
+				GameObject objectiveRow = null;
+				foreach (SimpleJSON.JSONNode objectivePart in objectiveLine.AsArray)
 				{
-					string text2 = ScriptSystem.ParseExpressionScript(current2);
-					if (!string.IsNullOrEmpty(text2))
+					string partText = ScriptSystem.ParseExpressionScript(objectivePart);
+					if (!string.IsNullOrEmpty(partText))
 					{
-						if (gameObject3 == null)
+						if (objectiveRow == null)
 						{
-							gameObject3 = this.uiManager_.CreateFromTemplate(gameObject2, "objectives");
+							objectiveRow = this.uiManager_.CreateFromTemplate(objectivesTable, "objectives");
 						}
-						if (this.spriteCache_.GetSprite(text2) != null)
+						if (this.spriteCache_.GetSprite(partText) != null)
 						{
-							GameObject gameObject4 = this.uiManager_.CreateFromTemplate(gameObject3, "objectivesIcon");
-							gameObject4.SetNGUISprite(text2, false);
+							this.uiManager_.CreateFromTemplate(objectiveRow, "objectivesIcon").SetNGUISprite(partText, false);
 						}
-						else if (text2.StartsWith("<p>"))
+						else if (partText.StartsWith("<p>"))
 						{
-							text2 = text2.Remove(0, 3);
-							this.uiManager_.CreateFromTemplate(gameObject3, "objectivesParagraph").SetText(text2);
+							partText = partText.Remove(0, 3);
+							this.uiManager_.CreateFromTemplate(objectiveRow, "objectivesParagraph").SetText(partText);
 						}
 						else
 						{
-							this.uiManager_.CreateFromTemplate(gameObject3, "objectivesText").SetText(text2);
+							this.uiManager_.CreateFromTemplate(objectiveRow, "objectivesText").SetText(partText);
 						}
-						flag = true;
+						hasObjectives = true;
 					}
 				}
 			}
 		}
-		this.uiManager_["ObjectivesTitle"].SetActive(flag);
-		bool flag2 = false;
-		int @int = ScriptSystem.ToInt(ScriptSystem.ParseExpressionScript(jSONDataSource["Duration"]));
-		if (@int > 0)
+		this.uiManager_["ObjectivesTitle"].SetActive(hasObjectives);
+		bool hasTimeLimit = false;
+		int durationDays = ScriptSystem.ToInt(ScriptSystem.ParseExpressionScript(questData["Duration"]));
+		if (durationDays > 0)
 		{
-			flag2 = true;
-			this.uiManager_["timelimit"].SetText(@int + " days");
+			hasTimeLimit = true;
+			this.uiManager_["timelimit"].SetText(durationDays + " days");
 		}
-		this.uiManager_["timelimitPanel"].SetActive(flag2);
-		bool flag3 = false;
-		GameObject gameObject5 = this.uiManager_["rewards"];
-		gameObject5.Clear();
-		if (jSONDataSource.Contains("GoldReward"))
+		this.uiManager_["timelimitPanel"].SetActive(hasTimeLimit);
+		bool hasRewards = false;
+		GameObject rewards = this.uiManager_["rewards"];
+		rewards.Clear();
+		if (questData.Contains("GoldReward"))
 		{
-			flag3 = true;
-			this.uiManager_.CreateFromTemplate(gameObject5, "objectivesText").SetText(ScriptSystem.ParseExpressionScript(jSONDataSource["GoldReward"]));
-			this.uiManager_.CreateFromTemplate(gameObject5, "objectivesCoin");
+			hasRewards = true;
+			this.uiManager_.CreateFromTemplate(rewards, "objectivesText").SetText(ScriptSystem.ParseExpressionScript(questData["GoldReward"]));
+			this.uiManager_.CreateFromTemplate(rewards, "objectivesCoin");
 		}
-		foreach (KeyValuePair<string, SimpleJSON.JSONNode> current3 in jSONDataSource["Rewards"].AsObject)
+		foreach (KeyValuePair<string, SimpleJSON.JSONNode> reward in questData["Rewards"].AsObject)
 		{
-			if (flag3)
+			if (hasRewards)
 			{
-				this.uiManager_.CreateFromTemplate(gameObject5, "objectivesText").SetText(", ");
+				this.uiManager_.CreateFromTemplate(rewards, "objectivesText").SetText(", ");
 			}
-			string text3 = ScriptSystem.ParseExpressionScript(current3.Key);
-			int int2 = ScriptSystem.ToInt(ScriptSystem.ParseExpressionScript(current3.Value));
-			if (int2 > 1)
+			string rewardSprite = ScriptSystem.ParseExpressionScript(reward.Key);
+			int rewardCount = ScriptSystem.ToInt(ScriptSystem.ParseExpressionScript(reward.Value));
+			if (rewardCount > 1)
 			{
-				this.uiManager_.CreateFromTemplate(gameObject5, "objectivesText").SetText(int2 + "x");
+				this.uiManager_.CreateFromTemplate(rewards, "objectivesText").SetText(rewardCount + "x");
 			}
-			GameObject gameObject6 = this.uiManager_.CreateFromTemplate(gameObject5, "objectivesIcon");
-			gameObject6.SetNGUISprite(text3, false);
-			flag3 = true;
+			this.uiManager_.CreateFromTemplate(rewards, "objectivesIcon").SetNGUISprite(rewardSprite, false);
+			hasRewards = true;
 		}
-		this.uiManager_["rewardPanel"].SetActive(flag3);
+		this.uiManager_["rewardPanel"].SetActive(hasRewards);
 		this.uiManager_["Scroll View"].UpdateUILayout();
 	}
 
@@ -172,13 +170,13 @@ public class QuestGUI : GUIManagerComponent
 		ScreenManager.Current.PopScreen();
 		if (quest.Data["GoodsReward"].Count > 0)
 		{
-			GameObject gameObject = ScreenManager.Current.PushScreen("gui/inventoryui", null);
-			gameObject.SetJSONDataSource(quest.Data);
-			gameObject.FindChild("GoodsLabel").SetText("Reward");
-			gameObject.FindChild("close").SetActive(false);
-			InventoryGUI component = gameObject.GetComponent<InventoryGUI>();
-			component.AddGoods(quest.Data["GoodsReward"].AsArray, false);
-			component.OnConfirm = delegate
+			GameObject inventoryScreen = ScreenManager.Current.PushScreen("gui/inventoryui", null);
+			inventoryScreen.SetJSONDataSource(quest.Data);
+			inventoryScreen.FindChild("GoodsLabel").SetText("Reward");
+			inventoryScreen.FindChild("close").SetActive(false);
+			InventoryGUI inventoryGUI = inventoryScreen.GetComponent<InventoryGUI>();
+			inventoryGUI.AddGoods(quest.Data["GoodsReward"].AsArray, false);
+			inventoryGUI.OnConfirm = delegate
 			{
 				if (OnHandled != null)
 				{
@@ -199,18 +197,18 @@ public class QuestGUI : GUIManagerComponent
 		{
 			if (quest.Data.Contains("RequiredGoodsCondition") || quest.Data.Contains("OnTransferGoodsScript"))
 			{
-				GameObject gameObject = ScreenManager.Current.PushScreen("gui/inventoryui", null);
-				gameObject.SetJSONDataSource(quest.Data);
-				gameObject.FindChild("GoodsLabel").SetText("Goods Selected");
-				InventoryGUI component = gameObject.GetComponent<InventoryGUI>();
-				component.RequiredGoodsCondition = quest.Data["RequiredGoodsCondition"].GetString(string.Empty);
-				component.OnTransferGoodsScript = quest.Data["OnTransferGoodsScript"].GetString(string.Empty);
-				component.ConfirmDiscardDialog = "ConfirmReturnGoods";
-				component.OnConfirm = delegate
+				GameObject inventoryScreen = ScreenManager.Current.PushScreen("gui/inventoryui", null);
+				inventoryScreen.SetJSONDataSource(quest.Data);
+				inventoryScreen.FindChild("GoodsLabel").SetText("Goods Selected");
+				InventoryGUI inventoryGUI = inventoryScreen.GetComponent<InventoryGUI>();
+				inventoryGUI.RequiredGoodsCondition = quest.Data["RequiredGoodsCondition"].GetString(string.Empty);
+				inventoryGUI.OnTransferGoodsScript = quest.Data["OnTransferGoodsScript"].GetString(string.Empty);
+				inventoryGUI.ConfirmDiscardDialog = "ConfirmReturnGoods";
+				inventoryGUI.OnConfirm = delegate
 				{
 					CompleteQuestEnd(quest);
 				};
-				component.OnCanceled = delegate
+				inventoryGUI.OnCanceled = delegate
 				{
 					ScreenManager.Current.PopScreen();
 					if (this.OnCanceled != null)
@@ -233,16 +231,16 @@ public class QuestGUI : GUIManagerComponent
 	{
 		if (Player.AcceptQuest(data["_ID_"].Value))
 		{
-			bool flag = false;
+			bool completionStarted = false;
 			if (data["CompleteOnAccept"].GetBool(false))
 			{
 				Quest currentQuest = Player.GetCurrentQuest(data["_ID_"].Value);
 				if (currentQuest != null)
 				{
-					flag = CompleteQuestStart(currentQuest);
+					completionStarted = CompleteQuestStart(currentQuest);
 				}
 			}
-			if (!flag)
+			if (!completionStarted)
 			{
 				ScreenManager.Current.PopScreen();
 				if (this.OnHandled != null)
