@@ -11,12 +11,12 @@ public class PauseGUI : GameScreen
 	private void Start()
 	{
 		this.uiManager_.Init(base.gameObject);
-		float num = 0f;
-		float num2 = 0f;
-		this.MasterAudioMixer.GetFloat("SoundVolume", out num);
-		this.MasterAudioMixer.GetFloat("MusicVolume", out num2);
-		this.uiManager_["Sound"].SetToggle((num >= -50f));
-		this.uiManager_["Music"].SetToggle((num2 >= -50f));
+		float soundVolume = 0f;
+		float musicVolume = 0f;
+		this.MasterAudioMixer.GetFloat("SoundVolume", out soundVolume);
+		this.MasterAudioMixer.GetFloat("MusicVolume", out musicVolume);
+		this.uiManager_["Sound"].SetToggle((soundVolume >= -50f));
+		this.uiManager_["Music"].SetToggle((musicVolume >= -50f));
 		this.uiManager_["Sound"].OnToggle(delegate
 		{
 			if (this.uiManager_["Sound"].IsToggled())

@@ -7,21 +7,21 @@ public class Rankings : GUIManagerComponent
 {
 	private void Start()
 	{
-		var list = new List<JSONNode>();
-		foreach (JSONNode current in Game.Rankings)
+		var rankings = new List<JSONNode>();
+		foreach (JSONNode ranking in Game.Rankings)
 		{
-			list.Add(current);
+			rankings.Add(ranking);
 		}
-		list.Sort((JSONNode p1, JSONNode p2) => UnityEngine.Mathf.RoundToInt(ScriptSystem.ToFloat(ScriptSystem.ParseExpressionScript(p2["NetWorth"])) - ScriptSystem.ToFloat(ScriptSystem.ParseExpressionScript(p1["NetWorth"]))));
-		GameObject gameObject = this.uiManager_["Table"];
-		int num = 0;
-		foreach (JSONNode current2 in list)
+		rankings.Sort((JSONNode p1, JSONNode p2) => UnityEngine.Mathf.RoundToInt(ScriptSystem.ToFloat(ScriptSystem.ParseExpressionScript(p2["NetWorth"])) - ScriptSystem.ToFloat(ScriptSystem.ParseExpressionScript(p1["NetWorth"]))));
+		GameObject table = this.uiManager_["Table"];
+		int rank = 0;
+		foreach (JSONNode ranking in rankings)
 		{
-			num++;
-			GameObject gameObject2 = this.uiManager_.CreateFromTemplate(gameObject, "Item");
-			gameObject2.FindChild("Rank").SetText(num.ToString());
-			gameObject2.SetJSONDataSource(current2.AsObject);
-			if (num == 10)
+			rank++;
+			GameObject item = this.uiManager_.CreateFromTemplate(table, "Item");
+			item.FindChild("Rank").SetText(rank.ToString());
+			item.SetJSONDataSource(ranking.AsObject);
+			if (rank == 10)
 			{
 				break;
 			}
