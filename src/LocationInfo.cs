@@ -147,47 +147,47 @@ public class LocationInfo
 
     public void InitAfterLoad()
     {
-        SimpleJSON.JSONNode jsonnode2 = Data["Goods"];
+        SimpleJSON.JSONNode goodsData = Data["Goods"];
         foreach (KeyValuePair<string, SimpleJSON.JSONNode> keyValuePair in Game.Cargo.AsObject)
         {
-            SimpleJSON.JSONNode jsonnode3 = jsonnode2[keyValuePair.Key];
-            if (jsonnode3.IsNull())
+            SimpleJSON.JSONNode goodData = goodsData[keyValuePair.Key];
+            if (goodData.IsNull())
             {
-                jsonnode2[keyValuePair.Key] = keyValuePair.Value;
-                jsonnode3 = keyValuePair.Value;
+                goodsData[keyValuePair.Key] = keyValuePair.Value;
+                goodData = keyValuePair.Value;
             }
-            if (jsonnode3["MaxDemand"].IsNull())
+            if (goodData["MaxDemand"].IsNull())
             {
-                jsonnode3["MaxDemand"] = keyValuePair.Value["MaxDemand"];
+                goodData["MaxDemand"] = keyValuePair.Value["MaxDemand"];
             }
-            if (jsonnode3["Inelasticity"].IsNull())
+            if (goodData["Inelasticity"].IsNull())
             {
-                jsonnode3["Inelasticity"] = keyValuePair.Value["Inelasticity"];
+                goodData["Inelasticity"] = keyValuePair.Value["Inelasticity"];
             }
-            if (jsonnode3["Replenishment"].IsNull())
+            if (goodData["Replenishment"].IsNull())
             {
-                jsonnode3["Replenishment"] = keyValuePair.Value["Replenishment"];
+                goodData["Replenishment"] = keyValuePair.Value["Replenishment"];
             }
-            if (jsonnode3["Consumption"].IsNull())
+            if (goodData["Consumption"].IsNull())
             {
-                jsonnode3["Consumption"] = keyValuePair.Value["Consumption"];
+                goodData["Consumption"] = keyValuePair.Value["Consumption"];
             }
             if (!GoodInfos.ContainsKey(keyValuePair.Key))
             {
                 GoodInfo goodInfo = new GoodInfo();
                 GoodInfos.Add(keyValuePair.Key, goodInfo);
                 goodInfo.MaxCharges = keyValuePair.Value["MaxCharges"].GetInt(-1);
-                if (!jsonnode3.IsNull())
+                if (!goodData.IsNull())
                 {
-                    goodInfo.PriceModifier = jsonnode3["PriceModifier"].GetFloat(-1f);
+                    goodInfo.PriceModifier = goodData["PriceModifier"].GetFloat(-1f);
                 }
-                float num = ScriptSystem.ToFloat(ScriptSystem.ParseExpressionScript(jsonnode3["Replenishment"]));
-                int num2 = jsonnode3["MaxSupply"].GetInt(0);
-                goodInfo.CanBeSoldByShop = (ScriptSystem.ParseCondition(jsonnode3["Condition"]) && num2 > 0);
-                goodInfo.IsProducedAndSoldByShop = (goodInfo.CanBeSoldByShop && num > 0f);
+                float replenishment = ScriptSystem.ToFloat(ScriptSystem.ParseExpressionScript(goodData["Replenishment"]));
+                int maxSupply = goodData["MaxSupply"].GetInt(0);
+                goodInfo.CanBeSoldByShop = (ScriptSystem.ParseCondition(goodData["Condition"]) && maxSupply > 0);
+                goodInfo.IsProducedAndSoldByShop = (goodInfo.CanBeSoldByShop && replenishment > 0f);
                 if (goodInfo.IsProducedAndSoldByShop)
                 {
-                    goodInfo.Quantity = (float)num2 * 0.8f;
+                    goodInfo.Quantity = maxSupply * 0.8f;
                 }
                 goodInfo.IsEquipment = keyValuePair.Value["Equippable"].GetBool(false);
                 goodInfo.IsQuestItem = keyValuePair.Value["IsQuestItem"].GetBool(false);
@@ -210,12 +210,12 @@ public class LocationInfo
         }
         if (!IsPerkModifierCurrent)
         {
-            LocationModifier locationModifier2 = new LocationModifier();
-            foreach (string text in Perks)
+            LocationModifier perksModifier = new LocationModifier();
+            foreach (string perk in Perks)
             {
-                locationModifier2 *= new LocationModifier(Game.Perks[text]["LocationModifier"]);
+                perksModifier *= new LocationModifier(Game.Perks[perk]["LocationModifier"]);
             }
-            modifierFromPerks_ = locationModifier2;
+            modifierFromPerks_ = perksModifier;
             IsPerkModifierCurrent = true;
         }
         return locationModifier * modifierFromPerks_;
@@ -226,10 +226,10 @@ public class LocationInfo
         LocationModifier locationModifier = GetLocationModifier();
         foreach (KeyValuePair<string, GoodInfo> keyValuePair in GoodInfos)
         {
-            float num = 1f;
-            float num2 = 1f;
-            float num3 = 1f;
-            float num4 = 1f;
+            float townBuyModifier = 1f;
+            float localGoodModifier = 1f;
+            float globalGoodModifier = 1f;
+            float townModifier = 1f;
             GoodModifier goodModifier = null;
             locationModifier.GoodModifiers.TryGetValue(keyValuePair.Key, out goodModifier);
             if (goodModifier == null)
@@ -238,69 +238,69 @@ public class LocationInfo
             }
             foreach (PriceModifier priceModifier in TownBuyPriceModifier)
             {
-                num *= priceModifier.Modifier;
+                townBuyModifier *= priceModifier.Modifier;
             }
-            foreach (PriceModifier priceModifier2 in TownPriceModifier)
+            foreach (PriceModifier priceModifier in TownPriceModifier)
             {
-                num4 *= priceModifier2.Modifier;
+                townModifier *= priceModifier.Modifier;
             }
-            foreach (PriceModifier priceModifier3 in GoodPriceModifiers[keyValuePair.Key])
+            foreach (PriceModifier priceModifier in GoodPriceModifiers[keyValuePair.Key])
             {
-                num2 *= priceModifier3.Modifier;
+                localGoodModifier *= priceModifier.Modifier;
             }
-            foreach (PriceModifier priceModifier4 in Game.GameData.GoodPriceModifiers[keyValuePair.Key])
+            foreach (PriceModifier priceModifier in Game.GameData.GoodPriceModifiers[keyValuePair.Key])
             {
-                num3 *= priceModifier4.Modifier;
+                globalGoodModifier *= priceModifier.Modifier;
             }
-            SimpleJSON.JSONNode jsonnode = Data["Goods"][keyValuePair.Key];
-            SimpleJSON.JSONNode jsonnode2 = Game.Cargo[keyValuePair.Key];
+            SimpleJSON.JSONNode goodData = Data["Goods"][keyValuePair.Key];
+            SimpleJSON.JSONNode cargoData = Game.Cargo[keyValuePair.Key];
             GoodInfo goodInfo = keyValuePair.Value;
-            float num5 = jsonnode2["Price"].GetFloat(0f);
-            float num6 = ScriptSystem.ToFloat(ScriptSystem.ParseExpressionScript(jsonnode["Replenishment"]));
-            float num7 = (float)jsonnode["MaxSupply"].GetInt(0) * locationModifier.SupplyModifier * goodModifier.SupplyModifier;
-            goodInfo.CanBeSoldByShop = (ScriptSystem.ParseCondition(jsonnode["Condition"]) && num7 > 0f);
-            goodInfo.IsProducedAndSoldByShop = (goodInfo.CanBeSoldByShop && num6 > 0f);
+            float basePrice = cargoData["Price"].GetFloat(0f);
+            float replenishment = ScriptSystem.ToFloat(ScriptSystem.ParseExpressionScript(goodData["Replenishment"]));
+            float maxSupply = goodData["MaxSupply"].GetInt(0) * locationModifier.SupplyModifier * goodModifier.SupplyModifier;
+            goodInfo.CanBeSoldByShop = (ScriptSystem.ParseCondition(goodData["Condition"]) && maxSupply > 0f);
+            goodInfo.IsProducedAndSoldByShop = (goodInfo.CanBeSoldByShop && replenishment > 0f);
             if (goodInfo.IsEquipment)
             {
                 goodInfo.CalculatedSellModifier = 0.75f * locationModifier.EquipmentPriceModifier;
-                goodInfo.SellPrice = Mathf.RoundToInt(num5 * goodInfo.CalculatedSellModifier);
+                goodInfo.SellPrice = Mathf.RoundToInt(basePrice * goodInfo.CalculatedSellModifier);
                 goodInfo.CalculatedBuyModifier = 1f * locationModifier.EquipmentPriceModifier;
-                goodInfo.BuyPrice = Mathf.RoundToInt(num5 * goodInfo.CalculatedBuyModifier);
+                goodInfo.BuyPrice = Mathf.RoundToInt(basePrice * goodInfo.CalculatedBuyModifier);
             }
             else if (goodInfo.CanBeSoldByShop)
             {
-                float num8 = 1f + Mathf.Max(0f, num7 - goodInfo.Quantity) / jsonnode["Inelasticity"].GetFloat(1f) / num7 * 0.75f;
-                goodInfo.CalculatedBuyModifier = locationModifier.BuyPriceModifier * goodModifier.BuyPriceModifier * num4 * goodInfo.PriceModifier * num8 * num2 * num3 * num;
+                float scarcityModifier = 1f + Mathf.Max(0f, maxSupply - goodInfo.Quantity) / goodData["Inelasticity"].GetFloat(1f) / maxSupply * 0.75f;
+                goodInfo.CalculatedBuyModifier = locationModifier.BuyPriceModifier * goodModifier.BuyPriceModifier * townModifier * goodInfo.PriceModifier * scarcityModifier * localGoodModifier * globalGoodModifier * townBuyModifier;
                 goodInfo.CalculatedBuyModifier = Mathf.Max(0f, goodInfo.CalculatedBuyModifier);
                 goodInfo.CalculatedSellModifier = goodInfo.CalculatedBuyModifier * 0.5f;
-                goodInfo.BuyPrice = (int)(num5 * Game.GameData.GlobalPriceModifier * goodInfo.CalculatedBuyModifier);
+                goodInfo.BuyPrice = (int)(basePrice * Game.GameData.GlobalPriceModifier * goodInfo.CalculatedBuyModifier);
                 goodInfo.BuyPrice = Mathf.Max(1, goodInfo.BuyPrice);
-                goodInfo.SellPrice = (int)(num5 * Game.GameData.GlobalPriceModifier * goodInfo.CalculatedSellModifier);
+                goodInfo.SellPrice = (int)(basePrice * Game.GameData.GlobalPriceModifier * goodInfo.CalculatedSellModifier);
             }
             else
             {
-                float num9 = jsonnode["MaxDemand"].GetFloat(5f);
-                num9 = num9 * locationModifier.DemandModifier * goodModifier.DemandModifier;
-                float num10 = Mathf.Clamp(num9 - goodInfo.Quantity / jsonnode["Inelasticity"].GetFloat(1f), 0f, num9) / num9;
-                goodInfo.CalculatedBuyModifier = (goodInfo.CalculatedSellModifier = locationModifier.SellPriceModifier * goodModifier.SellPriceModifier * num4 * goodInfo.PriceModifier * num10 * num2 * num3);
-                goodInfo.SellPrice = (int)(num5 * Game.GameData.GlobalPriceModifier * goodInfo.CalculatedSellModifier);
+                float maxDemand = goodData["MaxDemand"].GetFloat(5f);
+                maxDemand = maxDemand * locationModifier.DemandModifier * goodModifier.DemandModifier;
+                float demandModifier = Mathf.Clamp(maxDemand - goodInfo.Quantity / goodData["Inelasticity"].GetFloat(1f), 0f, maxDemand) / maxDemand;
+                goodInfo.CalculatedBuyModifier = (goodInfo.CalculatedSellModifier = locationModifier.SellPriceModifier * goodModifier.SellPriceModifier * townModifier * goodInfo.PriceModifier * demandModifier * localGoodModifier * globalGoodModifier);
+                goodInfo.SellPrice = (int)(basePrice * Game.GameData.GlobalPriceModifier * goodInfo.CalculatedSellModifier);
             }
         }
     }
 
     public void UpdateGoodsInfo()
     {
-        List<string> collection = (from item in GoodsProduced
+        List<string> knownProduced = (from item in GoodsProduced
                                    select (string)item.Clone()).ToList<string>();
-        List<string> collection2 = (from item in GoodsInDemand
+        List<string> knownInDemand = (from item in GoodsInDemand
                                     select (string)item.Clone()).ToList<string>();
         GenerateGoodsInfo();
         int i = 0;
-        while (i < collection.Count)
+        while (i < knownProduced.Count)
         {
-            if (!GoodsProduced.Contains(collection[i]))
+            if (!GoodsProduced.Contains(knownProduced[i]))
             {
-                collection.RemoveAt(i);
+                knownProduced.RemoveAt(i);
             }
             else
             {
@@ -308,19 +308,19 @@ public class LocationInfo
             }
         }
         int j = 0;
-        while (j < collection2.Count)
+        while (j < knownInDemand.Count)
         {
-            if (!GoodsInDemand.Contains(collection2[j]))
+            if (!GoodsInDemand.Contains(knownInDemand[j]))
             {
-                collection2.RemoveAt(j);
+                knownInDemand.RemoveAt(j);
             }
             else
             {
                 j++;
             }
         }
-        GoodsProduced = collection;
-        GoodsInDemand = collection2;
+        GoodsProduced = knownProduced;
+        GoodsInDemand = knownInDemand;
     }
 
     public void GenerateGoodsInfo()
@@ -394,9 +394,7 @@ public class LocationModifier
         {
             if (locationModifier.GoodModifiers.ContainsKey(keyValuePair2.Key))
             {
-                Dictionary<string, GoodModifier> goodModifiers = locationModifier.GoodModifiers;
-                string key = keyValuePair2.Key;
-                goodModifiers[key] *= keyValuePair2.Value;
+                locationModifier.GoodModifiers[keyValuePair2.Key] *= keyValuePair2.Value;
             }
             else
             {
