@@ -115,10 +115,10 @@ public class LocationWaypoint : MonoBehaviour
         }
         else
         {
-            int num = 0;
+            int knownSides = 0;
             if (caller != null)
             {
-                num++;
+                knownSides++;
             }
             foreach (ConnectionInfo connectionInfo in Connections)
             {
@@ -126,9 +126,9 @@ public class LocationWaypoint : MonoBehaviour
                 {
                     if (connectionInfo.To.IsKnownToPlayer(this))
                     {
-                        num++;
+                        knownSides++;
                     }
-                    if (num == 2)
+                    if (knownSides == 2)
                     {
                         return true;
                     }
@@ -195,17 +195,17 @@ public class LocationWaypoint : MonoBehaviour
 
     public int GetTimeToReach(LocationWaypoint destination, LocationWaypoint from = null)
     {
-        int num = 1;
+        int days = 1;
         ConnectionInfo nextRouteTo = GetNextRouteTo(destination);
         while (nextRouteTo != null)
         {
             if (nextRouteTo.To.IsDayMarker)
             {
-                num++;
+                days++;
             }
             nextRouteTo = nextRouteTo.To.GetNextRouteTo(destination);
         }
-        return num;
+        return days;
     }
 
     public ConnectionInfo GetNextRouteTo(LocationWaypoint destination)
@@ -256,7 +256,7 @@ public class LocationWaypoint : MonoBehaviour
 
     public List<LocationWaypoint> GetConnectedTowns(bool includeLockedRoute = false, LocationWaypoint from = null)
     {
-        List<LocationWaypoint> list = new List<LocationWaypoint>();
+        List<LocationWaypoint> towns = new List<LocationWaypoint>();
         foreach (ConnectionInfo connectionInfo in Connections)
         {
             if (includeLockedRoute || !connectionInfo.IsLocked)
@@ -265,7 +265,7 @@ public class LocationWaypoint : MonoBehaviour
                 {
                     if (connectionInfo.To.IsTown)
                     {
-                        list.Add(connectionInfo.To);
+                        towns.Add(connectionInfo.To);
                     }
                     else
                     {
@@ -273,41 +273,41 @@ public class LocationWaypoint : MonoBehaviour
                         {
                             if (item.IsTown && item != from)
                             {
-                                list.Add(item);
+                                towns.Add(item);
                             }
                         }
                     }
                 }
             }
         }
-        return list;
+        return towns;
     }
 
     public List<List<LocationWaypoint>> GetTownsSortedByDistance(int distance, bool includeLockedRoute = false)
     {
-        List<List<LocationWaypoint>> list = new List<List<LocationWaypoint>>();
+        List<List<LocationWaypoint>> townsByDistance = new List<List<LocationWaypoint>>();
         if (distance >= 1)
         {
             List<LocationWaypoint> connectedTowns = GetConnectedTowns(includeLockedRoute, null);
-            list.Add(connectedTowns.ToList<LocationWaypoint>());
+            townsByDistance.Add(connectedTowns.ToList<LocationWaypoint>());
             for (int i = 1; i < distance; i++)
             {
-                List<LocationWaypoint> list2 = new List<LocationWaypoint>();
-                list.Add(list2);
-                foreach (LocationWaypoint locationWaypoint in list[i - 1])
+                List<LocationWaypoint> townsAtDistance = new List<LocationWaypoint>();
+                townsByDistance.Add(townsAtDistance);
+                foreach (LocationWaypoint locationWaypoint in townsByDistance[i - 1])
                 {
                     foreach (LocationWaypoint item in locationWaypoint.GetConnectedTowns(includeLockedRoute, null))
                     {
                         if (!connectedTowns.Contains(item))
                         {
                             connectedTowns.Add(item);
-                            list2.Add(item);
+                            townsAtDistance.Add(item);
                         }
                     }
                 }
             }
         }
-        return list;
+        return townsByDistance;
     }
 
     public void CalculateGoodsPriceModifiers()
@@ -324,37 +324,34 @@ public class LocationWaypoint : MonoBehaviour
                 }
                 else
                 {
-                    float num = 1f;
-                    bool flag = false;
-                    foreach (LocationWaypoint locationWaypoint in townsSortedByDistance[0])
+                    float priceModifier = 1f;
+                    bool producedNearby = false;
+                    foreach (LocationWaypoint town in townsSortedByDistance[0])
                     {
-                        LocationInfo locationInfo2 = locationWaypoint.GetLocationInfo();
-                        if (locationInfo2.IsProducing(keyValuePair.Key))
+                        if (town.GetLocationInfo().IsProducing(keyValuePair.Key))
                         {
-                            num *= 0.9f;
-                            flag = true;
+                            priceModifier *= 0.9f;
+                            producedNearby = true;
                         }
                     }
-                    foreach (LocationWaypoint locationWaypoint2 in townsSortedByDistance[1])
+                    foreach (LocationWaypoint town in townsSortedByDistance[1])
                     {
-                        LocationInfo locationInfo3 = locationWaypoint2.GetLocationInfo();
-                        if (locationInfo3.IsProducing(keyValuePair.Key))
+                        if (town.GetLocationInfo().IsProducing(keyValuePair.Key))
                         {
-                            num *= 1f;
-                            flag = true;
+                            priceModifier *= 1f;
+                            producedNearby = true;
                         }
                     }
-                    if (flag)
+                    if (producedNearby)
                     {
-                        keyValuePair.Value.PriceModifier = num;
+                        keyValuePair.Value.PriceModifier = priceModifier;
                     }
                     else
                     {
                         keyValuePair.Value.PriceModifier = 1.15f;
-                        foreach (LocationWaypoint locationWaypoint3 in townsSortedByDistance[2])
+                        foreach (LocationWaypoint town in townsSortedByDistance[2])
                         {
-                            LocationInfo locationInfo4 = locationWaypoint3.GetLocationInfo();
-                            if (locationInfo4.IsProducing(keyValuePair.Key))
+                            if (town.GetLocationInfo().IsProducing(keyValuePair.Key))
                             {
                                 keyValuePair.Value.PriceModifier = 1.1f;
                                 break;
