@@ -185,16 +185,16 @@ public class InventoryContainer : MonoBehaviour
 		for(int i = 0; i < GridCol; i++)
 		{
 			for(int j = 0; j < GridRow; j++) {
-				var title = CreateTile(new Vector2(i,j));
+				var tile = CreateTile(new Vector2(i,j));
 				//make it box or blank
 				if(GridData[i,j] == 'x') {
-					title.SetNGUISprite("junk", false);
+					tile.SetNGUISprite("junk", false);
 				}						
 				else if(GridData[i,j] == 'm') {
-					title.SetNGUISprite("active_weapon", false);
+					tile.SetNGUISprite("active_weapon", false);
 				}
 				else if(GridData[i,j] == 'w') {
-					title.SetNGUISprite("passive_weapon", false);
+					tile.SetNGUISprite("passive_weapon", false);
 				}
 			}
 		}
@@ -203,9 +203,9 @@ public class InventoryContainer : MonoBehaviour
 			//resize bg accordingly
 			UISprite sprite = Background.GetComponent<UISprite>();
 			if (sprite != null) {
-				UISpriteData data2 = sprite.GetAtlasSprite ();
-				sprite.width = data2.borderLeft + data2.borderRight + (int)LimitPanelDimensions.x;
-				sprite.height = data2.borderTop + data2.borderBottom + (int)LimitPanelDimensions.y;
+				UISpriteData spriteData = sprite.GetAtlasSprite ();
+				sprite.width = spriteData.borderLeft + spriteData.borderRight + (int)LimitPanelDimensions.x;
+				sprite.height = spriteData.borderTop + spriteData.borderBottom + (int)LimitPanelDimensions.y;
 			}
 		}
 	}
@@ -370,11 +370,11 @@ public class InventoryContainer : MonoBehaviour
 				if(item.GridData[j,i] == 'n')
 					continue;
 				
-				int j1 = (int)(j + item.GridPosition.x);
-				int i1 = (int)(i + item.GridPosition.y);
+				int cellX = (int)(j + item.GridPosition.x);
+				int cellY = (int)(i + item.GridPosition.y);
 				
 				//see if its within bounds
-				if (GetGridData(j1, i1) == 'x') {
+				if (GetGridData(cellX, cellY) == 'x') {
 					return true;
 				}
 			}

@@ -374,27 +374,27 @@ public class InventoryItem : MonoBehaviour {
 		return false;
 	}
 	
-	public bool CheckIfBlockedDetail(InventoryItem ss) {
+	public bool CheckIfBlockedDetail(InventoryItem other) {
 		for(int i = 0; i < GridSize.y; i++) {
 			for(int j = 0; j< GridSize.x; j++) {
 				//check if it has box or blank
 				if(GridData[j,i] == 'n')
 					continue;
 				
-				int j1 = (int)(j + GridPosition.x);
-				int i1 = (int)(i + GridPosition.y);
+				int cellX = (int)(j + GridPosition.x);
+				int cellY = (int)(i + GridPosition.y);
 				
-				for(int i2 = 0; i2 < ss.GridSize.y; i2++) {
-					for(int j2 = 0; j2 < ss.GridSize.x; j2++) {
+				for(int i2 = 0; i2 < other.GridSize.y; i2++) {
+					for(int j2 = 0; j2 < other.GridSize.x; j2++) {
 						//check if it has box or blank
-						if (ss.GridData[j2,i2] == 'n')
+						if (other.GridData[j2,i2] == 'n')
 							continue;
 						
-						int j3 = (int)(j2 + ss.GridPosition.x);
-						int i3 = (int)(i2 + ss.GridPosition.y);
+						int otherCellX = (int)(j2 + other.GridPosition.x);
+						int otherCellY = (int)(i2 + other.GridPosition.y);
 						
 						//check if they harken of the same position
-						if (j1 == j3 && i1 == i3) {
+						if (cellX == otherCellX && cellY == otherCellY) {
 							return true;
 						}
 					}
