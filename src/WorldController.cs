@@ -143,7 +143,7 @@ public class WorldController : GameScreen {
 		});
 
 		UpdateRoads();
-		ZoomToWagon(-30f);
+		ZoomToWagon(-DefaultCameraHeight);
 		UpdateEquipments();
 		Game.ProcessEvents(Game.OnDepartEvents);
 		UpdateLocationHUDs();
@@ -481,7 +481,7 @@ public class WorldController : GameScreen {
 
 		{
 			int nextEventDate = -1;
-			string s = Game.GameData.CurrentLocation;
+			string savedLocation = Game.GameData.CurrentLocation;
 			Game.GameData.CurrentLocation = info.ID;
 			foreach (var item in Game.CurrentSpecialOccasions) {
 				if (item.Value >= Game.GameData.CurrentDay && Game.GameData.KnownSpecialOccasions.Contains(item.Key)) {
@@ -492,7 +492,7 @@ public class WorldController : GameScreen {
 					}
 				}
 			}
-			Game.GameData.CurrentLocation = s;
+			Game.GameData.CurrentLocation = savedLocation;
 			if (nextEventDate >= 0) {
 				GameObject locationEventButton = locationInfo.FindChild("LocationEventButton");
 				locationEventButton.SetText(
@@ -656,7 +656,7 @@ public class WorldController : GameScreen {
 				}
 
 				if (!isPressExecuted) {
-					List<EnemySpawnPoint> found2 = new List<EnemySpawnPoint>();
+					List<EnemySpawnPoint> tappedSpawnPoints = new List<EnemySpawnPoint>();
 					float min2 = 50f;
 					foreach (EnemySpawnPoint esp in tapToSpawn_) {
 						Vector3 pos = Camera.main.WorldToScreenPoint(esp.transform.position);
@@ -665,11 +665,11 @@ public class WorldController : GameScreen {
 						ScriptSystem.CurrentSpawnRandom = esp.SpawnRandom;
 						if (distance < min2 && ScriptSystem.ParseCondition(esp.Condition)) {
 							min2 = distance;
-							found2.Add(esp);
+							tappedSpawnPoints.Add(esp);
 						}
 					}
 
-					foreach (EnemySpawnPoint esp in found2) {
+					foreach (EnemySpawnPoint esp in tappedSpawnPoints) {
 						Vector3 explode = Camera.main.ScreenToWorldPoint(new Vector3(Input.mousePosition.x, Input.mousePosition.y, -Camera.main.transform.position.z));
 						Utilities.CreateExplosion("Explosions/TapOnSpawn", explode);
 						SpawnEnemies(esp);
@@ -906,7 +906,7 @@ public class WorldController : GameScreen {
 			UpdateRoads();
 			UpdateLocationHUDs();
 
-			ZoomToWagon(-30f);
+			ZoomToWagon(-DefaultCameraHeight);
 			UpdateTownFOW();
 
 			System.GC.Collect();
@@ -1127,7 +1127,7 @@ public class WorldController : GameScreen {
 				} else {
 					if (isAutoZoomingIn_ || transform.position.z < maxCameraHeight) {
 						Vector3 pos = this.zoomInPos_;
-						pos.z = -30f;
+						pos.z = -DefaultCameraHeight;
 
 						CameraScript.Instance.Pan(pos, 0.04f);
 						if (Vector3.Distance(pos, transform.position) < 0.1f) {
@@ -1183,12 +1183,12 @@ public class WorldController : GameScreen {
 		if (OnJourney) {
 			if (Game.GameData.Health <= 0) {
 				Utilities.CreateExplosion("Explosions/WagonDestroyed", wagon_.transform.position);
-				string s = string.Empty;
+				string defeatedText = string.Empty;
 				JSONNode defeatedData = null;
 				foreach (JSONNode node in Utilities.LoadJsonArray("data/Defeated")) {
 					if (ScriptSystem.ParseCondition(node["Condition"])) {
 						defeatedData = node;
-						s = ScriptSystem.ParseExpressionScript(node["Description"]);
+						defeatedText = ScriptSystem.ParseExpressionScript(node["Description"]);
 						break;
 					}
 				}
@@ -1214,7 +1214,7 @@ public class WorldController : GameScreen {
 					}
 				});
 
-				defeat.FindChild("Description").SetText(s);
+				defeat.FindChild("Description").SetText(defeatedText);
 				defeat.FindChild("Wagon").SetNGUISprite(Player.GetWagonSprite(0f));
 				return;
 			}
@@ -1222,8 +1222,8 @@ public class WorldController : GameScreen {
 			float collectionRange = collectionModifier * collectionModifier;
 			Vector3 wagonPos = wagon_.transform.position;
 			foreach (Transform child in Treasure.TreasureRoot.transform) {
-				Vector3 temp = wagonPos - child.position;
-				if (temp.sqrMagnitude <= collectionRange) {
+				Vector3 offset = wagonPos - child.position;
+				if (offset.sqrMagnitude <= collectionRange) {
 					Treasure treasure = child.GetComponent<Treasure>();
 					if (!treasure.IsOpened) {
 						if (treasure.CanBeAutoPickup) {
