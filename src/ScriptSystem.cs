@@ -2316,11 +2316,11 @@ public static class ScriptSystem
             if (wp.IsTown && wp.IsKnownToPlayer())
             {
                 known.Add(wp);
-                foreach (LocationWaypoint wp2 in wp.GetConnectedTowns())
+                foreach (LocationWaypoint connectedWp in wp.GetConnectedTowns())
                 {
-                    if (!wp2.IsKnownToPlayer() && !unknown.Contains(wp2))
+                    if (!connectedWp.IsKnownToPlayer() && !unknown.Contains(connectedWp))
                     {
-                        unknown.Add(wp2);
+                        unknown.Add(connectedWp);
                     }
                 }
             }
