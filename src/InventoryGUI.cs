@@ -102,11 +102,9 @@ public class InventoryGUI : GUIManagerComponent
 			}
 
 
-			bool conditionCheck = true;
-
 			CurrentGoodDiscarded = GoodDiscarded;
 
-			conditionCheck = ScriptSystem.ParseCondition(RequiredGoodsCondition);
+			bool conditionCheck = ScriptSystem.ParseCondition(RequiredGoodsCondition);
 
 			uiManager_["confirm"].GetComponent<UIButton>().isEnabled = conditionCheck && inventoryIsValid;
 
@@ -211,10 +209,7 @@ public class InventoryGUI : GUIManagerComponent
 	
 	void UpdateInventory()
 	{
-		GameObject inventoryGUI;
-		inventoryGUI = uiManager_["inventory"];
-		
-		InventoryContainer container = inventoryGUI.GetComponent<InventoryContainer>();
+		InventoryContainer container = uiManager_["inventory"].GetComponent<InventoryContainer>();
 
 		container.Init(Game.Vehicles[vehicle_].AsObject);
 		
@@ -304,10 +299,7 @@ public class InventoryGUI : GUIManagerComponent
 	
 	void UpdateGoodList()
 	{
-		GameObject inventoryGUI;
-		inventoryGUI = uiManager_["inventory"];
-		
-		InventoryContainer container = inventoryGUI.GetComponent<InventoryContainer>();
+		InventoryContainer container = uiManager_["inventory"].GetComponent<InventoryContainer>();
 
 		GameObject goodList = uiManager_["goodList"];
 		goodList.Clear();
