@@ -75,14 +75,14 @@ public class ScreenManager
 	{
 		uiRoot_ = GameObject.Find("UI Root");
 
-		var tmp = GameObject.Find("AnimationRoot");
+		var animationRoot = GameObject.Find("AnimationRoot");
 		
-		if (tmp != null)
+		if (animationRoot != null)
 		{
-			animator_ = tmp.GetComponent<Animator>();
+			animator_ = animationRoot.GetComponent<Animator>();
 			animator_.enabled = false;
 		
-			NGUITools.AddMissingComponent<SceneAnimationManager>(tmp);
+			NGUITools.AddMissingComponent<SceneAnimationManager>(animationRoot);
 		}
 	}
 
@@ -153,7 +153,7 @@ public class ScreenManager
 			anim.MoveOut();
 		}
 
-		var g_screen = screen.GetComponent<GameScreen>();
+		var gameScreen = screen.GetComponent<GameScreen>();
 
 		// Disable all colliders
 		foreach (var collider in screen.GetComponents<BoxCollider>())
@@ -167,10 +167,10 @@ public class ScreenManager
 		}
 
 		// Fire the OnClosed event and disable event handling in the GameScreen
-		if (g_screen != null && g_screen.OnClosed != null)
+		if (gameScreen != null && gameScreen.OnClosed != null)
 		{
-			g_screen.OnClosed();
-			g_screen.enabled = false;
+			gameScreen.OnClosed();
+			gameScreen.enabled = false;
 		}
 
 		// Disable event handling in GUIManagerCompinent
