@@ -104,15 +104,15 @@ public class LocationController : GameScreen
 
 				// Find a waypoint thats close to the npc.
 				Waypoint closestWaypoint = null;
-				float closestDistSq = 500000;
+				float closestDist = 500000;
 
 				foreach (Waypoint waypoint in waypoints)
 				{
-					float distSq = Vector3.Distance(waypoint.transform.position, npc.transform.position);
-					if (distSq < closestDistSq)
+					float dist = Vector3.Distance(waypoint.transform.position, npc.transform.position);
+					if (dist < closestDist)
 					{
 						closestWaypoint = waypoint;
-						closestDistSq = distSq;
+						closestDist = dist;
 					}
 				}
 
