@@ -232,8 +232,8 @@ public class CameraScript : MonoBehaviour
 		if (Input.touchCount == 2 && PreviousTouchCount < 2)
 		{
 			CameraAcceleration = Vector3.zero;
-			Vector2 a = (Input.GetTouch(0).position + Input.GetTouch(1).position) * 0.5f;
-			PreviousTwoTouchPosition = new Vector3(a.x,a.y,0);
+			Vector2 midpoint = (Input.GetTouch(0).position + Input.GetTouch(1).position) * 0.5f;
+			PreviousTwoTouchPosition = new Vector3(midpoint.x,midpoint.y,0);
 			PreviousTouchSpan = (Input.GetTouch(0).position - Input.GetTouch(1).position).magnitude;
 		}
 		
@@ -244,10 +244,10 @@ public class CameraScript : MonoBehaviour
 		
 		if (Input.touches.Length == 2)
 		{
-			Vector2 a = (Input.GetTouch(0).position + Input.GetTouch(1).position) * 0.5f;
-			Vector3 two = new Vector3(a.x, a.y, 0);
+			Vector2 midpoint = (Input.GetTouch(0).position + Input.GetTouch(1).position) * 0.5f;
+			Vector3 twoTouchPosition = new Vector3(midpoint.x, midpoint.y, 0);
 			Vector3 before = ScreenToGround(PreviousTwoTouchPosition);
-			Vector3 after = ScreenToGround(two);
+			Vector3 after = ScreenToGround(twoTouchPosition);
 			
 			Vector3 diff = after - before;
 			float span = (Input.GetTouch(0).position - Input.GetTouch(1).position).magnitude;
@@ -279,7 +279,7 @@ public class CameraScript : MonoBehaviour
 			CameraAcceleration = diff;
 			Camera.main.transform.position -= diff;
 			
-			PreviousTwoTouchPosition = two;
+			PreviousTwoTouchPosition = twoTouchPosition;
 		}
 		
 		PreviousTouchCount = Input.touchCount;
