@@ -86,7 +86,7 @@ public class ProjectileScript : MonoBehaviour
     /// 0 for a point sprite, 1 for a sprite turned to face its travel direction, 2 for a spinning
     /// sprite.
     /// </summary>
-    private int OrientedSprite;
+    private int SpriteStyle;
     private Transform ProjectileSprite;
     private Transform ProjectileShadow;
 
@@ -193,7 +193,7 @@ public class ProjectileScript : MonoBehaviour
             ProjectileSprite = gameObject.transform.FindChild("OrientedSprite");
             if (ProjectileSprite != null)
             {
-                OrientedSprite = 1;
+                SpriteStyle = 1;
                 ProjectileSprite.rotation = Quaternion.AngleAxis(Mathf.Atan2(Increment.y, Increment.x) * Mathf.Rad2Deg, Vector3.forward);
                 ProjectileSprite.localPosition = Vector3.up * 0.25f;
             }
@@ -204,7 +204,7 @@ public class ProjectileScript : MonoBehaviour
             if (ProjectileSprite != null)
             {
                 ProjectileSprite.Rotate(new Vector3(0, 0, UnityEngine.Random.Range(0, 360)));
-                OrientedSprite = 2;
+                SpriteStyle = 2;
             }
 
         }
@@ -263,7 +263,7 @@ public class ProjectileScript : MonoBehaviour
 
                 // The oriented sprite is angled from its last raised position to its new one, so
                 // it tilts up on the way out and down on the way in.
-                if (OrientedSprite == 1)
+                if (SpriteStyle == 1)
                 {
                     Vector3 proxypos = Position;
                     proxypos.y = Position.y + value;
@@ -273,7 +273,7 @@ public class ProjectileScript : MonoBehaviour
             }
             // Spinning sprites turn 15 degrees per substep, one way when travelling left and the
             // other way when travelling right.
-            if (OrientedSprite == 2)
+            if (SpriteStyle == 2)
             {
                 if (Increment.x < 0.0f)
                 {
@@ -449,7 +449,7 @@ public class ProjectileScript : MonoBehaviour
 
         // Point and oriented sprites, and the shadow, are turned to the new heading; spinning
         // sprites keep their own rotation.
-        if (OrientedSprite != 2)
+        if (SpriteStyle != 2)
         {
             if (ProjectileSprite != null)
             {
