@@ -622,9 +622,9 @@ public class Enemy : Unit
 
     public static Enemy Spawn(string name, UnityEngine.Vector3 position, int combatSide = 0)
     {
-        var prefab = Instantiate(Resources.Load("Characters/" + name), position, Quaternion.identity) as GameObject;
+        var enemyObject = Instantiate(Resources.Load("Characters/" + name), position, Quaternion.identity) as GameObject;
 
-        Enemy enemy = prefab.AddComponent<Enemy>();
+        Enemy enemy = enemyObject.AddComponent<Enemy>();
         AddToUnitRoot(enemy, combatSide);
 
         enemy.ID = name;
@@ -635,7 +635,7 @@ public class Enemy : Unit
             enemy.BeginEscortingWagon(TDMath.Random2DOffset(1.5f, 2.0f));
         }
 
-        var statusBar = prefab.transform.GetChild(0).gameObject;
+        var statusBar = enemyObject.transform.GetChild(0).gameObject;
         var healthBar=ScreenManager.Current.BaseScreen.UIManager.CreateHUDFromTemplate(null,(combatSide==0)?"EnemyHealthBar":"EscortHealthBar",statusBar,
             new Vector3(0, statusBar.GetBounds().size.y + 0.2f, 0));
         healthBar.AddComponent<UpdateEnemyHealthBar>();
@@ -687,8 +687,8 @@ public class Enemy : Unit
     {
         Health -= damage;
 
-        var target = ScreenManager.Current.BaseScreen.UIManager.CreateHUDFromTemplate(null, (isCritical) ? "damagecritical" : "damagelow", GetCharacter().gameObject);
-        target.SetText(damage.ToString());
+        var damageText = ScreenManager.Current.BaseScreen.UIManager.CreateHUDFromTemplate(null, (isCritical) ? "damagecritical" : "damagelow", GetCharacter().gameObject);
+        damageText.SetText(damage.ToString());
 
         if (Health <= 0)
         {
