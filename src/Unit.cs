@@ -208,7 +208,7 @@ public class Unit : MonoBehaviour
     public static Unit FindNearest(Vector3 worldposition, float minRange, float maxRange, int combatside = -99)
     {
         Unit closestUnit = null;
-        float MIN = maxRange;
+        float closestDistance = maxRange;
 
         foreach (Transform child in UnitRoot)
         {
@@ -220,11 +220,11 @@ public class Unit : MonoBehaviour
             }
 
             Vector3 diff = unit.GetCenter() - worldposition;
-            float newOrd = diff.magnitude - unit.BoundingRadius;
-            newOrd = Mathf.Max(0, newOrd);
-            if (newOrd >= minRange && newOrd < MIN)
+            float edgeDistance = diff.magnitude - unit.BoundingRadius;
+            edgeDistance = Mathf.Max(0, edgeDistance);
+            if (edgeDistance >= minRange && edgeDistance < closestDistance)
             {
-                MIN = newOrd;
+                closestDistance = edgeDistance;
                 closestUnit = unit;
             }
         }
@@ -239,7 +239,7 @@ public class Unit : MonoBehaviour
 	public static Unit FindNearest(Vector3 worldposition, float radius, int combatside = -99)
 	{
 		Unit closestUnit = null;
-		float MIN = radius;
+		float closestDistance = radius;
 
 		foreach (Transform child in UnitRoot)
 		{
@@ -252,11 +252,11 @@ public class Unit : MonoBehaviour
             }
 
 			Vector3 diff = unit.GetCenter() - worldposition;
-			float newOrd = diff.magnitude - unit.BoundingRadius;
+			float edgeDistance = diff.magnitude - unit.BoundingRadius;
 
-			if (newOrd < MIN)
+			if (edgeDistance < closestDistance)
 			{
-				MIN = newOrd;
+				closestDistance = edgeDistance;
 				closestUnit = unit;
 			}
 		}
@@ -271,7 +271,7 @@ public class Unit : MonoBehaviour
     public static Unit FindNearestWounded(Vector3 worldposition, float minRange, float maxRange, int combatside = -99)
     {
         Unit closestUnit = null;
-        float MIN = maxRange;
+        float closestDistance = maxRange;
 
         foreach (Transform child in UnitRoot)
         {
@@ -290,11 +290,11 @@ public class Unit : MonoBehaviour
             }
 
             Vector3 diff = unit.GetCenter() - worldposition;
-            float newOrd = diff.magnitude - unit.BoundingRadius;
-            newOrd = Mathf.Max(0, newOrd);
-            if (newOrd >= minRange && newOrd < MIN)
+            float edgeDistance = diff.magnitude - unit.BoundingRadius;
+            edgeDistance = Mathf.Max(0, edgeDistance);
+            if (edgeDistance >= minRange && edgeDistance < closestDistance)
             {
-                MIN = newOrd;
+                closestDistance = edgeDistance;
                 closestUnit = unit;
             }
         }
@@ -308,7 +308,7 @@ public class Unit : MonoBehaviour
     public static Unit FindNearestWounded(Vector3 worldposition, float radius, int combatside = -99)
     {
         Unit closestUnit = null;
-        float MIN = radius;
+        float closestDistance = radius;
 
         foreach (Transform child in UnitRoot)
         {
@@ -327,11 +327,11 @@ public class Unit : MonoBehaviour
             }
 
             Vector3 diff = unit.GetCenter() - worldposition;
-            float newOrd = diff.magnitude - unit.BoundingRadius;
+            float edgeDistance = diff.magnitude - unit.BoundingRadius;
 
-            if (newOrd < MIN)
+            if (edgeDistance < closestDistance)
             {
-                MIN = newOrd;
+                closestDistance = edgeDistance;
                 closestUnit = unit;
             }
         }
@@ -360,7 +360,7 @@ public class Unit : MonoBehaviour
     public static Unit FindNearestEnemy(Vector3 worldposition, float minRange, float maxRange, int combatside)
     {
         Unit closestUnit = null;
-        float MIN = maxRange;
+        float closestDistance = maxRange;
 
         foreach (KeyValuePair<int, List<Unit>> side in cachedUnits_)
         {
@@ -372,11 +372,11 @@ public class Unit : MonoBehaviour
             foreach (Unit unit in side.Value)
             {
                 Vector3 diff = unit.GetCenter() - worldposition;
-                float newOrd = diff.magnitude - unit.BoundingRadius;
-                newOrd = Mathf.Max(0, newOrd);
-                if (newOrd >= minRange && newOrd < MIN)
+                float edgeDistance = diff.magnitude - unit.BoundingRadius;
+                edgeDistance = Mathf.Max(0, edgeDistance);
+                if (edgeDistance >= minRange && edgeDistance < closestDistance)
                 {
-                    MIN = newOrd;
+                    closestDistance = edgeDistance;
                     closestUnit = unit;
                 }
             }
@@ -388,7 +388,7 @@ public class Unit : MonoBehaviour
     public static Unit FindNearestEnemy(Vector3 worldposition, float radius, int combatside)
     {
         Unit closestUnit = null;
-        float MIN = radius;
+        float closestDistance = radius;
 
         foreach (KeyValuePair<int, List<Unit>> side in cachedUnits_)
         {
@@ -400,11 +400,11 @@ public class Unit : MonoBehaviour
             foreach (Unit unit in side.Value)
             {
                 Vector3 diff = unit.GetCenter() - worldposition;
-                float newOrd = diff.magnitude - unit.BoundingRadius;
+                float edgeDistance = diff.magnitude - unit.BoundingRadius;
 
-                if (newOrd < MIN)
+                if (edgeDistance < closestDistance)
                 {
-                    MIN = newOrd;
+                    closestDistance = edgeDistance;
                     closestUnit = unit;
                 }
             }
@@ -430,7 +430,7 @@ public class Unit : MonoBehaviour
     public static Unit FindNearestEnemy(Vector3 worldposition, float radius, int combatside, params Unit[] ignored)
     {
         Unit closestUnit = null;
-        float MIN = radius;
+        float closestDistance = radius;
 
         foreach (KeyValuePair<int, List<Unit>> side in cachedUnits_)
         {
@@ -447,11 +447,11 @@ public class Unit : MonoBehaviour
                 }
                 
                 Vector3 diff = unit.GetCenter() - worldposition;
-                float newOrd = diff.magnitude - unit.BoundingRadius;
+                float edgeDistance = diff.magnitude - unit.BoundingRadius;
 
-                if (newOrd < MIN)
+                if (edgeDistance < closestDistance)
                 {
-                    MIN = newOrd;
+                    closestDistance = edgeDistance;
                     closestUnit = unit;
                 }
             }
@@ -489,8 +489,8 @@ public class Unit : MonoBehaviour
             foreach (Unit unit in side.Value)
             {
                 Vector3 diff = unit.GetCenter() - worldposition;
-                float newOrd = diff.magnitude - unit.BoundingRadius;
-                if (newOrd < radius)
+                float edgeDistance = diff.magnitude - unit.BoundingRadius;
+                if (edgeDistance < radius)
                 {
                     enemies.Add(unit);
                 }
@@ -525,8 +525,8 @@ public class Unit : MonoBehaviour
             foreach (Unit unit in side.Value)
             {
                 Vector3 diff = unit.GetCenter() - worldposition;
-                float newOrd = diff.magnitude - unit.BoundingRadius;
-                if (newOrd < radius)
+                float edgeDistance = diff.magnitude - unit.BoundingRadius;
+                if (edgeDistance < radius)
                 {
                     allies.Add(unit);
                 }
