@@ -28,7 +28,7 @@ public class AttackTarget : CombatEffect
 			var side = -99;
 			if(source != null)
 				side = source.CombatSide;
-			target = Unit.FindNearestEnemy(targetPos, 0.5f, side);
+			target = Unit.FindNearestEnemy(targetPos, TargettingRange, side);
 		}
 		if(target != null)
 		{

@@ -27,7 +27,7 @@ public class BuffTarget : CombatEffect
 				side = source.CombatSide;
 			// This uses FindNearest, not FindNearestEnemy. When there is no source, the side
 			// passed is -99.
-			target = Unit.FindNearest(targetPos, 0.5f, side);
+			target = Unit.FindNearest(targetPos, TargettingRange, side);
 		}
 		if(target != null)
 		{
