@@ -74,9 +74,9 @@ public class AttackConeArea : CombatEffect
 			{
 				var dir = lastTargetPosition_ - pos;
 				dir.Normalize();
-				var quater = EffectArc * 0.5f;
-				Gizmos.DrawLine(pos, pos + Quaternion.Euler(0, 0, quater) * dir * Radius);
-				Gizmos.DrawLine(pos, pos + Quaternion.Euler(0, 0, -quater) * dir * Radius);
+				var halfArc = EffectArc * 0.5f;
+				Gizmos.DrawLine(pos, pos + Quaternion.Euler(0, 0, halfArc) * dir * Radius);
+				Gizmos.DrawLine(pos, pos + Quaternion.Euler(0, 0, -halfArc) * dir * Radius);
 			}
 		}
 	}
