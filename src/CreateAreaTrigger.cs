@@ -28,8 +28,8 @@ public class CreateAreaTrigger : CombatEffect
 		}
 		go.transform.parent = BattlefieldEffect.BattlefieldEffectRoot;
 		go.transform.position = targetPos;
-		AreaTrigger action = go.AddComponent<AreaTrigger>();
-		Utilities.PopulateFromJson(Data.AsObject, action);
-		action.Caster = source;
+		AreaTrigger trigger = go.AddComponent<AreaTrigger>();
+		Utilities.PopulateFromJson(Data.AsObject, trigger);
+		trigger.Caster = source;
 	}
 }
