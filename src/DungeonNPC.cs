@@ -87,12 +87,12 @@ public class DungeonNPC : MonoBehaviour
         if (MaxSpeed > 0)
         {
             Vector3 change = destination_ - position_;
-            float scale = change.magnitude;
+            float distance = change.magnitude;
 
             // not yet arrived at destination //
-            if (scale > 10)
+            if (distance > 10)
             {
-                position_ += change * (MaxSpeed / scale);
+                position_ += change * (MaxSpeed / distance);
 
                 // bounce if not in air //
                 if (Elevation == 0)
