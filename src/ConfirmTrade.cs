@@ -153,9 +153,9 @@ public class ConfirmTrade : GUIManagerComponent {
 
 		GameObject footer = uiManager_.CreateFromTemplate(uiManager_["Table"], "Total");
 
-		int cost2 = Owner.GetTotalCost();
+		int totalCost = Owner.GetTotalCost();
 
-		footer.FindChild("TotalCost").SetNGUIFormattedText(cost2);
+		footer.FindChild("TotalCost").SetNGUIFormattedText(totalCost);
 		footer.FindChild("Profit").SetNGUIFormattedText(Owner.GetTotalProfit());
 
 		uiManager_["Scroll View"].UpdateUILayout();
