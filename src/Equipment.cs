@@ -268,14 +268,14 @@ public class Equipment
 
     void HandleActivate(UnityEngine.Vector3 worldPosition,Unit target=null)
     {
-        UnityEngine.Vector3 height=owner_.GetCenter();
+        UnityEngine.Vector3 ownerCenter=owner_.GetCenter();
         if (owner_.StatusEffects.IsBlind)
         {
             worldPosition += TDMath.Random2DOffset(6);    // random guns change 2 by 6 units far
             target = null;
         }
 
-        UnityEngine.Vector3 attackVectorRaw = worldPosition - height;
+        UnityEngine.Vector3 attackVectorRaw = worldPosition - ownerCenter;
         if (attackVectorRaw == Vector3.zero)
         {
             attackVectorRaw = TDMath.Random2DOffsetAtRange(MinRange);
@@ -289,11 +289,11 @@ public class Equipment
             attackVector = attackVectorRaw / distance;
         }
         distance = Mathf.Clamp(distance, MinRange, MaxRange);
-        worldPosition = height + attackVector * distance;
+        worldPosition = ownerCenter + attackVector * distance;
 
         foreach (var effect in CombatEffects)
         {
-            effect.Activate(height, worldPosition, owner_.gameObject, owner_, target);
+            effect.Activate(ownerCenter, worldPosition, owner_.gameObject, owner_, target);
         }
 
         PostActivate();
