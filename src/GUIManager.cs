@@ -134,8 +134,8 @@ public class GUIManager
     }
     private void ToggleAllConditional(Transform trans)
     {
-        var component = trans.GetComponent<Conditional>();
-        if (component != null)
+        var conditional = trans.GetComponent<Conditional>();
+        if (conditional != null)
         {
             trans.gameObject.SetActive(true);
         }
@@ -203,9 +203,9 @@ public class GUIManager
         }
 
         var geAnimComponents = ui.GetComponentsInChildren<GEAnim>();
-        foreach (var component in geAnimComponents)
+        foreach (var geAnim in geAnimComponents)
         {
-            component.InitOriginalSettings();
+            geAnim.InitOriginalSettings();
         }
 
         return ui;
