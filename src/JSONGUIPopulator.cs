@@ -20,8 +20,8 @@ public class JSONGUIPopulator : MonoBehaviour {
 				var child = gameObject.FindChild(kvp.Key);
 				if(child != null)
 				{
-					var populate = child.GetComponent<UILabel>();
-					if(populate != null)
+					var label = child.GetComponent<UILabel>();
+					if(label != null)
 					{
 						child.SetScriptText(kvp.Value);
 					}
