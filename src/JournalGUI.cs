@@ -185,7 +185,7 @@ public class JournalGUI : GUIManagerComponent
 	{
 		GameObject questList = uiManager_["questList"];
 		questList.Clear();
-		bool locked = false;
+		bool hasQuests = false;
 		
 		foreach(Quest quest in Game.GameData.CurrentQuests)
 		{
@@ -193,9 +193,9 @@ public class JournalGUI : GUIManagerComponent
 			JSONClass data = quest.Data.AsObject;
 
 			// if we have quests, then show quest log
-			if (!locked)
+			if (!hasQuests)
 			{
-				locked = true;
+				hasQuests = true;
 			}
 
 			questItem.SetJSONDataSource(data);
@@ -217,8 +217,8 @@ public class JournalGUI : GUIManagerComponent
 		
 		uiManager_["Quest Select Scroll View"].UpdateUILayout();
 		
-		uiManager_["QuestBody"].SetActive(locked);
-		uiManager_["JournalEmpty"].SetActive(!locked);
+		uiManager_["QuestBody"].SetActive(hasQuests);
+		uiManager_["JournalEmpty"].SetActive(!hasQuests);
 	}
 	
 	private void FixedUpdate()
