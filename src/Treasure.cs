@@ -98,8 +98,8 @@ public class Treasure : MonoBehaviour
                 Player.AddGood(IDAndGood, false);
                 if (ScreenManager.Current.BaseScreen.UIManager.HasTemplate("GoodGained"))
                 {
-                    var b = ScreenManager.Current.BaseScreen.UIManager.CreateHUDFromTemplate(null, "GoodGained", this.gameObject, Vector3.zero);
-                    var image = b.FindChild("Good");
+                    var hud = ScreenManager.Current.BaseScreen.UIManager.CreateHUDFromTemplate(null, "GoodGained", this.gameObject, Vector3.zero);
+                    var image = hud.FindChild("Good");
 
                     image.SetNGUISprite(Game.Cargo[IDAndGood.ID]["Image"].GetString(IDAndGood.ID));
                 }
@@ -112,8 +112,8 @@ public class Treasure : MonoBehaviour
                 Game.GameData.ThisYearStats.MonsterDrops += amount;
                 if (ScreenManager.Current.BaseScreen.UIManager.HasTemplate("GoldGained"))
                 {
-                    var b = ScreenManager.Current.BaseScreen.UIManager.CreateHUDFromTemplate(null, "goldGained", this.gameObject, Vector3.zero);
-                    b.SetText("" + amount);
+                    var hud = ScreenManager.Current.BaseScreen.UIManager.CreateHUDFromTemplate(null, "goldGained", this.gameObject, Vector3.zero);
+                    hud.SetText("" + amount);
                 }
             }
 
