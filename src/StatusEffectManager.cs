@@ -86,8 +86,8 @@ public class StatusEffectManager
 
     public static void LoadEffectsLookup()
     {
-        JSONClass jsonobjects = Utilities.LoadJsonClass("data/StatusEffects", false);
-        foreach (var c in jsonobjects.AsObject)
+        JSONClass effectsData = Utilities.LoadJsonClass("data/StatusEffects", false);
+        foreach (var c in effectsData.AsObject)
         {
             EffectBlueprint eb = new EffectBlueprint();
             Utilities.PopulateFromJson(c.Value.AsObject, eb);
@@ -113,16 +113,14 @@ public class StatusEffectManager
             return false;
         }
 
-        EffectBlueprint eblu = null;
-        EffectsLookup.TryGetValue(effectname, out eblu);
+        EffectBlueprint blueprint = null;
+        EffectsLookup.TryGetValue(effectname, out blueprint);
 
-        if (eblu == null)
+        if (blueprint == null)
         {
             Debug.Log(effectname + " NOT FOUND IN EFFECTS.JSON");
             return false;
         }
-
-        EffectBlueprint blueprint = eblu;
 
         CurrentEffect currentEffect = null;
         bool refresh = false;
@@ -141,7 +139,7 @@ public class StatusEffectManager
             // timer back to the full duration, never shortens it, and returns false.
             foreach (CurrentEffect e in CurrentEffects)
             {
-                if (e.Blueprint == eblu)
+                if (e.Blueprint == blueprint)
                 {
                     currentEffect = e;
                     if (currentEffect.TimeRemaining < TDMath.TimeToTick(blueprint.Duration))
