@@ -46,9 +46,9 @@ public class TargetMultipleEnemies : CombatEffect {
             }
         }
 
-        var sortedDictionary = from dict in distances orderby dict.Value select dict;
+        var nearestFirst = from entry in distances orderby entry.Value select entry;
         int count = 0;
-        foreach (KeyValuePair<Unit, float> pair in sortedDictionary) {
+        foreach (KeyValuePair<Unit, float> pair in nearestFirst) {
             // A MaxTargets of zero or less activates nothing.
             if (count < MaxTargets) {
                 foreach (CombatEffect effect in CombatEffects) {

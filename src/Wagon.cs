@@ -203,11 +203,11 @@ public class Wagon : Unit {
     Color color = Color.white;
 
     string animationName = null;
-    foreach (var kv in StatusEffects.CurrentEffects) {
-      if (animationName == null && kv.Blueprint.AnimationName != null)
-        animationName = kv.Blueprint.AnimationName;
+    foreach (var effect in StatusEffects.CurrentEffects) {
+      if (animationName == null && effect.Blueprint.AnimationName != null)
+        animationName = effect.Blueprint.AnimationName;
       // Effect colors multiply, so several tints combine and white leaves the sprite unchanged.
-      color = color * kv.Blueprint.SpriteColor;
+      color = color * effect.Blueprint.SpriteColor;
     }
 
     UpdateSpriteColor(color);
