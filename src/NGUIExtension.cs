@@ -184,12 +184,12 @@ public static class NGUIExtension
     }
     public static GameObject UpdateUILayout(this GameObject gameObject)
     {
-        var component = gameObject.GetComponent<UpdateUILayout>();
-        if (component == null)
+        var layoutUpdate = gameObject.GetComponent<UpdateUILayout>();
+        if (layoutUpdate == null)
         {
-            component = gameObject.AddComponent<UpdateUILayout>();
+            layoutUpdate = gameObject.AddComponent<UpdateUILayout>();
         }
-        component.HasUpdated = false;
+        layoutUpdate.HasUpdated = false;
         return gameObject;
     }
     public static GameObject RepositionScrollViewContent(this GameObject gameObject)
@@ -279,10 +279,10 @@ public static class NGUIExtension
     public static GameObject AdjustNGUIPanelDepth(this GameObject gameObject, int offset)
     {
         var panels = gameObject.GetComponentsInChildren<UIPanel>();
-        foreach (var w in panels)
+        foreach (var panel in panels)
         {
-            int depth = w.depth + offset;
-            w.depth = depth;
+            int depth = panel.depth + offset;
+            panel.depth = depth;
         }
         return gameObject;
     }

@@ -17,14 +17,14 @@ public class WorldLoading : MonoBehaviour
 			
 			using (AndroidJavaClass gl = new AndroidJavaClass("android.opengl.GLES20"))
 			{
-				int value = 4096;
+				int maxTextureSize = 4096;
 				using (AndroidJavaClass intBuffer = new AndroidJavaClass("java.nio.IntBuffer"))
 				{
 					AndroidJavaObject buffer = intBuffer.CallStatic<AndroidJavaObject>("allocate", new object[] { 1 });  // room for one int
 					int GL_MAX_TEXTURE_SIZE = gl.GetStatic<int>("GL_MAX_TEXTURE_SIZE");
 					gl.CallStatic("glGetIntegerv", GL_MAX_TEXTURE_SIZE, buffer);
 					
-					value = buffer.Call<int>("get", 0);
+					maxTextureSize = buffer.Call<int>("get", 0);
 					buffer.Dispose();
 				}
 				
@@ -32,7 +32,7 @@ public class WorldLoading : MonoBehaviour
 				// Users with these devices will likely see smoother performance with a lower resolution
 				// environment visual set.
 				// This is a real kludge, though.
-				if (value <= 2048)
+				if (maxTextureSize <= 2048)
 				{
 					instance.LevelName = "WorldVisuals_low_quality";
 				}
