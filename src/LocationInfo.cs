@@ -148,35 +148,35 @@ public class LocationInfo
     public void InitAfterLoad()
     {
         SimpleJSON.JSONNode goodsData = Data["Goods"];
-        foreach (KeyValuePair<string, SimpleJSON.JSONNode> keyValuePair in Game.Cargo.AsObject)
+        foreach (KeyValuePair<string, SimpleJSON.JSONNode> cargo in Game.Cargo.AsObject)
         {
-            SimpleJSON.JSONNode goodData = goodsData[keyValuePair.Key];
+            SimpleJSON.JSONNode goodData = goodsData[cargo.Key];
             if (goodData.IsNull())
             {
-                goodsData[keyValuePair.Key] = keyValuePair.Value;
-                goodData = keyValuePair.Value;
+                goodsData[cargo.Key] = cargo.Value;
+                goodData = cargo.Value;
             }
             if (goodData["MaxDemand"].IsNull())
             {
-                goodData["MaxDemand"] = keyValuePair.Value["MaxDemand"];
+                goodData["MaxDemand"] = cargo.Value["MaxDemand"];
             }
             if (goodData["Inelasticity"].IsNull())
             {
-                goodData["Inelasticity"] = keyValuePair.Value["Inelasticity"];
+                goodData["Inelasticity"] = cargo.Value["Inelasticity"];
             }
             if (goodData["Replenishment"].IsNull())
             {
-                goodData["Replenishment"] = keyValuePair.Value["Replenishment"];
+                goodData["Replenishment"] = cargo.Value["Replenishment"];
             }
             if (goodData["Consumption"].IsNull())
             {
-                goodData["Consumption"] = keyValuePair.Value["Consumption"];
+                goodData["Consumption"] = cargo.Value["Consumption"];
             }
-            if (!GoodInfos.ContainsKey(keyValuePair.Key))
+            if (!GoodInfos.ContainsKey(cargo.Key))
             {
                 GoodInfo goodInfo = new GoodInfo();
-                GoodInfos.Add(keyValuePair.Key, goodInfo);
-                goodInfo.MaxCharges = keyValuePair.Value["MaxCharges"].GetInt(-1);
+                GoodInfos.Add(cargo.Key, goodInfo);
+                goodInfo.MaxCharges = cargo.Value["MaxCharges"].GetInt(-1);
                 if (!goodData.IsNull())
                 {
                     goodInfo.PriceModifier = goodData["PriceModifier"].GetFloat(-1f);
@@ -189,9 +189,9 @@ public class LocationInfo
                 {
                     goodInfo.Quantity = maxSupply * 0.8f;
                 }
-                goodInfo.IsEquipment = keyValuePair.Value["Equippable"].GetBool(false);
-                goodInfo.IsQuestItem = keyValuePair.Value["IsQuestItem"].GetBool(false);
-                GoodPriceModifiers.Add(keyValuePair.Key, new List<PriceModifier>());
+                goodInfo.IsEquipment = cargo.Value["Equippable"].GetBool(false);
+                goodInfo.IsQuestItem = cargo.Value["IsQuestItem"].GetBool(false);
+                GoodPriceModifiers.Add(cargo.Key, new List<PriceModifier>());
             }
         }
     }
@@ -224,14 +224,14 @@ public class LocationInfo
     public void UpdatePrices()
     {
         LocationModifier locationModifier = GetLocationModifier();
-        foreach (KeyValuePair<string, GoodInfo> keyValuePair in GoodInfos)
+        foreach (KeyValuePair<string, GoodInfo> good in GoodInfos)
         {
             float townBuyModifier = 1f;
             float localGoodModifier = 1f;
             float globalGoodModifier = 1f;
             float townModifier = 1f;
             GoodModifier goodModifier = null;
-            locationModifier.GoodModifiers.TryGetValue(keyValuePair.Key, out goodModifier);
+            locationModifier.GoodModifiers.TryGetValue(good.Key, out goodModifier);
             if (goodModifier == null)
             {
                 goodModifier = new GoodModifier();
@@ -244,17 +244,17 @@ public class LocationInfo
             {
                 townModifier *= priceModifier.Modifier;
             }
-            foreach (PriceModifier priceModifier in GoodPriceModifiers[keyValuePair.Key])
+            foreach (PriceModifier priceModifier in GoodPriceModifiers[good.Key])
             {
                 localGoodModifier *= priceModifier.Modifier;
             }
-            foreach (PriceModifier priceModifier in Game.GameData.GoodPriceModifiers[keyValuePair.Key])
+            foreach (PriceModifier priceModifier in Game.GameData.GoodPriceModifiers[good.Key])
             {
                 globalGoodModifier *= priceModifier.Modifier;
             }
-            SimpleJSON.JSONNode goodData = Data["Goods"][keyValuePair.Key];
-            SimpleJSON.JSONNode cargoData = Game.Cargo[keyValuePair.Key];
-            GoodInfo goodInfo = keyValuePair.Value;
+            SimpleJSON.JSONNode goodData = Data["Goods"][good.Key];
+            SimpleJSON.JSONNode cargoData = Game.Cargo[good.Key];
+            GoodInfo goodInfo = good.Value;
             float basePrice = cargoData["Price"].GetFloat(0f);
             float replenishment = ScriptSystem.ToFloat(ScriptSystem.ParseExpressionScript(goodData["Replenishment"]));
             float maxSupply = goodData["MaxSupply"].GetInt(0) * locationModifier.SupplyModifier * goodModifier.SupplyModifier;
@@ -328,25 +328,25 @@ public class LocationInfo
         UpdatePrices();
         GoodsProduced.Clear();
         GoodsInDemand.Clear();
-        foreach (KeyValuePair<string, GoodInfo> keyValuePair in GoodInfos)
+        foreach (KeyValuePair<string, GoodInfo> good in GoodInfos)
         {
-            if (keyValuePair.Value.IsProducedAndSoldByShop)
+            if (good.Value.IsProducedAndSoldByShop)
             {
-                GoodsProduced.Add(keyValuePair.Key);
+                GoodsProduced.Add(good.Key);
             }
-            if (!keyValuePair.Value.IsEquipment)
+            if (!good.Value.IsEquipment)
             {
-                if (!keyValuePair.Value.IsQuestItem)
+                if (!good.Value.IsQuestItem)
                 {
-                    if (keyValuePair.Value.CalculatedSellModifier >= Game.GoodInDemandFactor)
+                    if (good.Value.CalculatedSellModifier >= Game.GoodInDemandFactor)
                     {
-                        if (keyValuePair.Value.CalculatedSellModifier >= Game.GoodInHighDemandFactor)
+                        if (good.Value.CalculatedSellModifier >= Game.GoodInHighDemandFactor)
                         {
-                            GoodsInDemand.Insert(0, keyValuePair.Key);
+                            GoodsInDemand.Insert(0, good.Key);
                         }
                         else
                         {
-                            GoodsInDemand.Add(keyValuePair.Key);
+                            GoodsInDemand.Add(good.Key);
                         }
                     }
                 }
@@ -386,19 +386,19 @@ public class LocationModifier
         locationModifier.GuildRewardModifier = lhs.GuildRewardModifier * rhs.GuildRewardModifier;
         locationModifier.SupplyModifier = lhs.SupplyModifier * rhs.SupplyModifier;
         locationModifier.DemandModifier = lhs.DemandModifier * rhs.DemandModifier;
-        foreach (KeyValuePair<string, GoodModifier> keyValuePair in lhs.GoodModifiers)
+        foreach (KeyValuePair<string, GoodModifier> goodModifier in lhs.GoodModifiers)
         {
-            locationModifier.GoodModifiers.Add(keyValuePair.Key, keyValuePair.Value.Clone());
+            locationModifier.GoodModifiers.Add(goodModifier.Key, goodModifier.Value.Clone());
         }
-        foreach (KeyValuePair<string, GoodModifier> keyValuePair2 in rhs.GoodModifiers)
+        foreach (KeyValuePair<string, GoodModifier> goodModifier in rhs.GoodModifiers)
         {
-            if (locationModifier.GoodModifiers.ContainsKey(keyValuePair2.Key))
+            if (locationModifier.GoodModifiers.ContainsKey(goodModifier.Key))
             {
-                locationModifier.GoodModifiers[keyValuePair2.Key] *= keyValuePair2.Value;
+                locationModifier.GoodModifiers[goodModifier.Key] *= goodModifier.Value;
             }
             else
             {
-                locationModifier.GoodModifiers.Add(keyValuePair2.Key, keyValuePair2.Value.Clone());
+                locationModifier.GoodModifiers.Add(goodModifier.Key, goodModifier.Value.Clone());
             }
         }
         return locationModifier;

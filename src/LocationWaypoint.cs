@@ -314,13 +314,13 @@ public class LocationWaypoint : MonoBehaviour
     {
         List<List<LocationWaypoint>> townsSortedByDistance = GetTownsSortedByDistance(3, true);
         LocationInfo locationInfo = GetLocationInfo();
-        foreach (KeyValuePair<string, GoodInfo> keyValuePair in locationInfo.GoodInfos)
+        foreach (KeyValuePair<string, GoodInfo> good in locationInfo.GoodInfos)
         {
-            if (!(keyValuePair.Value.PriceModifier > 0f))
+            if (!(good.Value.PriceModifier > 0f))
             {
-                if (keyValuePair.Value.IsEquipment)
+                if (good.Value.IsEquipment)
                 {
-                    keyValuePair.Value.PriceModifier = 1f;
+                    good.Value.PriceModifier = 1f;
                 }
                 else
                 {
@@ -328,7 +328,7 @@ public class LocationWaypoint : MonoBehaviour
                     bool producedNearby = false;
                     foreach (LocationWaypoint town in townsSortedByDistance[0])
                     {
-                        if (town.GetLocationInfo().IsProducing(keyValuePair.Key))
+                        if (town.GetLocationInfo().IsProducing(good.Key))
                         {
                             priceModifier *= 0.9f;
                             producedNearby = true;
@@ -336,7 +336,7 @@ public class LocationWaypoint : MonoBehaviour
                     }
                     foreach (LocationWaypoint town in townsSortedByDistance[1])
                     {
-                        if (town.GetLocationInfo().IsProducing(keyValuePair.Key))
+                        if (town.GetLocationInfo().IsProducing(good.Key))
                         {
                             priceModifier *= 1f;
                             producedNearby = true;
@@ -344,16 +344,16 @@ public class LocationWaypoint : MonoBehaviour
                     }
                     if (producedNearby)
                     {
-                        keyValuePair.Value.PriceModifier = priceModifier;
+                        good.Value.PriceModifier = priceModifier;
                     }
                     else
                     {
-                        keyValuePair.Value.PriceModifier = 1.15f;
+                        good.Value.PriceModifier = 1.15f;
                         foreach (LocationWaypoint town in townsSortedByDistance[2])
                         {
-                            if (town.GetLocationInfo().IsProducing(keyValuePair.Key))
+                            if (town.GetLocationInfo().IsProducing(good.Key))
                             {
-                                keyValuePair.Value.PriceModifier = 1.1f;
+                                good.Value.PriceModifier = 1.1f;
                                 break;
                             }
                         }
