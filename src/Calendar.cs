@@ -40,7 +40,7 @@ public class Calendar : GUIManagerComponent {
 		uiManager_["CurrentSeason"].SetText(Game.GetSeasonName(date));
 
 		int seasonOfTheDay = Game.GetSeason(date);
-		int firstDateOfTheSeason = (date / 121) * 121;
+		int firstDateOfTheSeason = (date / Game.DaysInYear) * Game.DaysInYear;
 
 		for(int i=0; i<seasonOfTheDay; ++i) {
 			firstDateOfTheSeason += Game.NumberOfDaysInSeasons[i];

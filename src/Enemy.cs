@@ -91,7 +91,7 @@ public class Enemy : Unit
 
     SpriteRenderer ImageSprite;
     SpriteRenderer Shadow;
-    new private SpawnStates CurrentSpawnState;
+    private SpawnStates CurrentSpawnState;
 
     [HideInInspector]
     public Vector3 EnemyOffsetToWagon = TDMath.Random2DOffset(1.0f);

@@ -13,7 +13,7 @@ public static class Game
     /// <summary>
     /// Days in a year; the calendar and the yearly stats roll over after them.
     /// </summary>
-    private const int DaysInYear = 121;
+    public const int DaysInYear = 121;
 
     private static readonly string[] SeasonNames = { "Spring", "Summer", "Autumn", "Winter" };
 
