@@ -386,6 +386,8 @@ public class CombatTests : GameTest
 	[Fact]
 	public void AProjectileThatStrikesAsItsFlightEndsGoesOffOnce()
 	{
+		// Seeded so that the one hit is not a critical one, which would also take 10.
+		Host.Seed(1);
 		Play("World", "click OK");
 		Enemy goblin = Enemy.Spawn("goblin", Wagon.Instance.transform.position + new Vector3(3, 0, 0));
 		Command("wait 0.1");
